@@ -1,0 +1,42 @@
+namespace Garberex.Data
+{
+    using System.Data.OracleClient;
+
+    public class OracleQuery : QueryEngineBase
+    {
+        public OracleQuery(string connectionString) : base(QueryEngineProvider.Oracle, connectionString)
+        {
+        }
+
+        /// <summary>
+        /// Server orcl, user u and password p give data source=orcl;user=u;password=p.
+        /// </summary>
+        public OracleQuery(string server, string user, string pwd) : this("data source=" + server + ";user=" + user + ";password=" + pwd)
+        {
+        }
+
+        public override System.Data.Common.DbCommandBuilder CreateCommandBuilder()
+        {
+            return new OracleCommandBuilder();
+        }
+
+        public override System.Data.Common.DbConnection CreateConnection()
+        {
+            return new OracleConnection(this.ConnectionString);
+        }
+
+        public override System.Data.Common.DbDataAdapter CreateDataAdapter(System.Data.Common.DbCommand command)
+        {
+            // A command from another provider becomes null through the as cast.
+            return new OracleDataAdapter(command as OracleCommand);
+        }
+
+        protected override char ParameterStart
+        {
+            get
+            {
+                return ':';
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Garberex.Data.XSql
+{
+    /// <summary>
+    /// 接口XSql test。
+    /// </summary>
+    public interface IXSqlTestNode : IXSqlTextNode
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Garberex.Data.XSql {
+    public interface INameNode {
+        string Name { get; }
+    }
+
+}

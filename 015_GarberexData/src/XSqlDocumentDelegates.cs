@@ -1,0 +1,3 @@
+namespace Garberex.Data {
+    public delegate object DemandXSqlParameterEventHandler (DemandXSqlParameterCollection collection,string name);
+}

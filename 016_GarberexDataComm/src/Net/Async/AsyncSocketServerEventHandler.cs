@@ -1,0 +1,13 @@
+#region Using Directives
+
+using System;
+
+#endregion
+
+namespace Garberex.DataComm.Net.Async
+{
+	/// <summary>
+	/// 
+	/// </summary>
+	public delegate void AsyncSocketServerEventHandler(Object sender, AsyncSocketServerEventArgs e);
+}

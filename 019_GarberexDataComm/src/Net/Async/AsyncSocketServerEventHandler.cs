@@ -1,0 +1,11 @@
+using System;
+
+namespace Garberex.DataComm.Net.Async
+{
+    /// <summary>
+    /// 委托 - 异步套接字服务器事件。
+    /// </summary>
+    /// <param name="sender">异步套接字服务器事件的来源对象。</param>
+    /// <param name="e">异步套接字服务器事件参数。</param>
+    public delegate void AsyncSocketServerEventHandler(Object sender, AsyncSocketServerEventArgs e);
+}
