@@ -525,7 +525,7 @@ namespace Garberex.AOP
                 // the delegate, is exposed instead.
                 case CallAction.EventAdder:
                 case CallAction.EventRemover:
-                    this._Value = this._Return.GetArg(0);
+                    this._Value = call.GetArg(0);
                     break;
                 case CallAction.Constructor:
                 case CallAction.PropertyGetter:
