@@ -19,5 +19,19 @@ namespace Garberex.Tests
             Assert.True(value.IsSucceed);
             Assert.Equal(5, value.Value);
         }
+
+        [Fact]
+        public void StateChangesAndTypedFailures()
+        {
+            Result result = new Result().ToFailded("lost");
+            Assert.Equal("lost", result.ToString());
+            Assert.True(result.ToSuccessed().IsSucceed);
+            Assert.Equal(string.Empty, result.ToString());
+            Result<int> failed = new TimeoutException("late");
+            Assert.True(failed.IsFailed && failed.Value == 0 && failed.Exception is TimeoutException);
+            StringResult text = new StringResult("ok");
+            StringResult broken = new FormatException("bad");
+            Assert.True(text.IsSucceed && text.Value == "ok" && broken.IsFailed && broken.Value == null);
+        }
     }
 }
