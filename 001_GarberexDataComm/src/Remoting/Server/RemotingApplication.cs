@@ -213,7 +213,7 @@ namespace Garberex.DataComm.Remoting.Server
             {
                 // Keys are client endpoints compared without case. Dictionary.Add throws if the
                 // same endpoint is already present.
-                _Contexts.Add(context.ClientEndPoint, context);
+                _Contexts[context.ClientEndPoint] = context;
             }
         }
         internal static void InactivingContext(RemotingContext context)

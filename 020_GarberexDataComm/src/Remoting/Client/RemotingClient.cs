@@ -123,7 +123,7 @@ namespace Garberex.DataComm.Remoting.Client
 
         void SwitchFailedState(Exception e)
         {
-            _innerClient.OnSwitchState(CommunicationState.OpenFailed, e);
+            _innerClient.OnSwitchState(CommunicationState.Failed, e);
         }
 
         void ICommunication.Open()

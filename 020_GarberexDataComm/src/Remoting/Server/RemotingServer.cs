@@ -4,10 +4,8 @@ using System.Net;
 using System.Net.Sockets;
 using Garberex.DataComm.Net;
 using Garberex.DataComm.Net.Async;
-using Garberex.DataComm.Remoting.Serialization;
 using Garberex.DataComm.Remoting.Server.Settings;
 using Garberex.Serialization;
-using Garberex.Utils;
 using System.Threading;
 using System.Reflection;
 
@@ -68,7 +66,7 @@ namespace Garberex.DataComm.Remoting.Server
 
         private void _innerServer_StateChanged(object sender, CommunicationStateEventArgs e)
         {
-            RemotingApplication.RaiseServerStateChanged(this, e);
+            RemotingApplication.RaiseServerEvent(this, e);
         }
 
         private void SendClient(Socket client, RemotingResult result)
@@ -190,7 +188,7 @@ namespace Garberex.DataComm.Remoting.Server
                     context._ServiceSetting = oServiceSetting;
                     context._SessionID = oSessionID;
                     context._SessionEntry = oServiceSetting[oSessionID];
-                    if (oNewSession) RemotingApplication.RaiseClientJoined(this, context);
+                    if (oNewSession) RemotingApplication.RaiseClientJoined(this);
                     if (!oNewSession || context.IsValidUser)
                     {
                         byte[] bytes = null;
@@ -286,7 +284,7 @@ namespace Garberex.DataComm.Remoting.Server
                 if (!_Clients.TryGetValue(client, out context)) return;
             }
 
-            if (context != null) RemotingApplication.RaiseClientQuitted(this, context);
+            if (context != null) { RemotingContext._Current = context; RemotingApplication.RaiseClientQuitted(this); }
 
             lock (ClientSyncObject)
             {
