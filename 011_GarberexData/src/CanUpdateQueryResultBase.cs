@@ -18,6 +18,8 @@ namespace Garberex.Data
 
         protected abstract int UpdateValue(DbDataAdapter dataAdapter);
 
+        public abstract bool IsChanged { get; }
+
         public int Update()
         {
             return Update(false);

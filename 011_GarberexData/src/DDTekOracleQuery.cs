@@ -166,6 +166,11 @@ namespace Garberex.Data
         /// </summary>
         /// <param name="name">Parameter name, this is typically prefixed with a colon (i.e. :name)</param>
         /// <returns></returns>
+        public override string DescribeParameter(DbParameter parameter)
+        {
+            return parameter.ParameterName + " " + parameter.Direction + " " + ((OracleParameter)parameter).OracleDbType;
+        }
+
         public ExecuteParameter CreateCursor(string name)
         {
             // The cursor is an output parameter whose result comes back after execution; the name

@@ -1,3 +1,4 @@
+using System;
 using Garberex.Dynamic.Factories;
 using System.Reflection;
 

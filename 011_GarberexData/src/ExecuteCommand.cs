@@ -8,20 +8,28 @@ namespace Garberex.Data
     public class ExecuteCommand : ExecuteCommandBase, ICloneable
     {
         internal bool Aborted;
+        private ExecuteParameterCollection _Parameters;
 
-        public ExecuteCommand(string commandString, params object[] parameters) : this(commandString, new ParameterCollection(parameters))
+        public ExecuteCommand(string commandText, params object[] parameters) : this(commandText, new ExecuteParameterCollection(parameters))
         {
         }
 
-        public ExecuteCommand(string commandString, ParameterCollection parameters) : base(commandString, parameters)
+        public ExecuteCommand(string commandText, params ExecuteParameter[] parameters) : this(commandText, new ExecuteParameterCollection(parameters))
         {
         }
+
+        public ExecuteCommand(string commandText, ExecuteParameterCollection parameters) : base(commandText)
+        {
+            _Parameters = parameters ?? new ExecuteParameterCollection();
+        }
+
+        public ExecuteParameterCollection Parameters { get { return _Parameters; } }
 
         /// <summary>
         /// This shares the source's ParameterCollection instance, so disposing either command
         /// clears the parameters of both.
         /// </summary>
-        public ExecuteCommand(ExecuteCommandBase commandBase) : this(commandBase.CommandString, commandBase.Parameters)
+        public ExecuteCommand(ExecuteCommandBase commandBase) : this(commandBase.CommandText, (commandBase as ExecuteCommand)?.Parameters)
         {
             this._TableName = commandBase.TableName;
             this._Timeout = commandBase.Timeout;
@@ -63,7 +71,7 @@ namespace Garberex.Data
         /// </summary>
         public override object Clone()
         {
-            return new ExecuteCommand(this._CommandString, new ParameterCollection((IDictionary<string, object>)this._Parameters));
+            return new ExecuteCommand(this._CommandText, this._Parameters.Clone());
         }
 
         public DbCommand DbCommand

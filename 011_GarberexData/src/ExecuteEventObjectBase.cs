@@ -29,7 +29,7 @@ namespace Garberex.Data
 		/// <param name="type">命令类型</param>
 		/// <param name="result">执行结果</param>
 		/// <param name="command">命令实体</param>
-		protected internal void OnExecuted( ExecuteType type, IResult result, TCommand command)
+		protected internal void OnExecuted( ExecuteType type, IResult result, TCommand command, object key = null)
 		{
 			//触发虚方法
 			VirtualExecuted(type, result, command, null);
@@ -47,7 +47,7 @@ namespace Garberex.Data
 		/// <param name="type">命令类型</param>
 		/// <param name="result">执行结果</param>
 		/// <param name="commands">命令实体集合</param>
-		protected internal void OnExecuted( ExecuteType type, IResult result, List<TCommand> commands)
+		protected internal void OnExecuted( ExecuteType type, IResult result, List<TCommand> commands, object key = null)
 		{
 			//触发虚方法
 			VirtualExecuted(type, result, null, commands);
@@ -64,7 +64,7 @@ namespace Garberex.Data
 		/// </summary>
 		/// <param name="type">命令类型</param>
 		/// <param name="command">命令实体</param>
-		protected internal void OnExecuting( ExecuteType type, TCommand command)
+		protected internal object OnExecuting( ExecuteType type, TCommand command)
 		{
 			//触发虚方法
 			VirtualExecuting(type, command, null);
@@ -72,13 +72,14 @@ namespace Garberex.Data
 			//触发事件
 			if ( Executing != null )
 			{ Executing.Invoke(this, new ExecutingEventArgs(type, command)); }
+			return null;
 		}
 		/// <summary>
 		/// 执行前事件
 		/// </summary>
 		/// <param name="type">命令类型</param>
 		/// <param name="commands">命令实体集合</param>
-		protected internal void OnExecuting( ExecuteType type, List<TCommand> commands)
+		protected internal object OnExecuting( ExecuteType type, List<TCommand> commands)
 		{
 			//触发虚方法
 			VirtualExecuting(type, null, commands);
@@ -86,6 +87,7 @@ namespace Garberex.Data
 			//触发事件
 			if (Executing != null)
 			{ Executing.Invoke(this, new ExecutingEventArgs(type, commands.ToCommandList())); }
+			return null;
 		}
 		/// <summary>
 		/// 虚方法。执行事件

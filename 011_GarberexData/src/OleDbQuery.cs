@@ -93,7 +93,12 @@ namespace Garberex.Data
             return new OleDbDataAdapter(command as OleDbCommand);
         }
 
-        protected override char ParameterStart
+        public override string DescribeParameter(System.Data.Common.DbParameter parameter)
+        {
+            return parameter.ParameterName + " " + parameter.Direction + " " + ((OleDbParameter)parameter).OleDbType + "(" + parameter.Size + ")";
+        }
+
+        protected char ParameterStart
         {
             get
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
-using Garberex.Utils;
 using Garberex.Dynamic;
 
 namespace Garberex.Data

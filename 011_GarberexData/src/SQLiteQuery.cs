@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 
@@ -94,9 +95,14 @@ namespace Garberex.Data
         /// <summary>
         /// Parameter names for this engine start with '@'.
         /// </summary>
-        protected override Char ParameterStart
+        protected Char ParameterStart
         {
             get { return '@'; }
+        }
+
+        public override string DescribeParameter(DbParameter parameter)
+        {
+            return parameter.ParameterName + " " + parameter.Direction + " " + parameter.DbType + "(" + parameter.Size + ")";
         }
     }
 }

@@ -244,6 +244,14 @@ namespace Garberex.Data
             _SourceParameter = param;
             return param;
         }
+        /// <summary>
+        /// 创建一个用于返回 Oracle 数据集（游标）的输出参数。
+        /// </summary>
+        /// <param name="name">游标的名称。</param>
+        public static ExecuteParameter CreateCursor(string name)
+        {
+            return new ExecuteParameter(new DDTek.Oracle.OracleParameter(name, DDTek.Oracle.OracleDbType.RefCursor) { Direction = ParameterDirection.Output });
+        }
         public object Clone()
         {
             // Reads through the properties, so an attached parameter's current values are copied.

@@ -54,7 +54,7 @@ namespace Garberex.Data
         /// <returns>执行的结果</returns>
         public ScalarResult ExecuteScalar(ExecuteCommand command)
         {
-            return Engine.ExecuteScalar(Connection, command);
+            return Engine.ExecuteScalar(Connection, command, false);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Garberex.Data
         {
             // Transaction is null unless OpenTransaction was used, and the engine then receives a
             // null transaction.
-            return Engine.ExecuteNonQuery(Connection, Transaction, command);
+            return Engine.ExecuteNonQuery(Connection, Transaction, command, false);
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace Garberex.Data
             // Uses the same connection and transaction as single commands. Per the summary, the
             // commands run one after another and not as one unit; ExecuteTransaction is the method
             // for that.
-            return this.Engine.ExecuteNonQuery(this.Connection, this.Transaction, commands, completed);
+            return this.Engine.ExecuteNonQuery(this.Connection, this.Transaction, commands, completed, false);
         }
         #endregion
         #endregion
@@ -855,7 +855,7 @@ namespace Garberex.Data
         /// <returns>执行的结果</returns>
         public TableResult ExecuteTable(ExecuteCommand command)
         {
-            return Engine.ExecuteTable(Connection, Transaction, command);
+            return Engine.ExecuteTable(Connection, Transaction, command, false);
         }
 
         /// <summary>
@@ -927,7 +927,7 @@ namespace Garberex.Data
         {
             // TDataSet needs a public parameterless constructor, as the new() constraint enforces,
             // because the result data set is created from it.
-            return Engine.ExecuteDataSet<TDataSet>(Connection, Transaction, command);
+            return Engine.ExecuteDataSet<TDataSet>(Connection, Transaction, command, false);
         }
 
         /// <summary>
@@ -1125,7 +1125,7 @@ namespace Garberex.Data
         {
             // The context's current transaction is handed to the engine along with the commands.
             // It is null unless OpenTransaction was used.
-            return this.Engine.ExecuteTransaction(this.Connection, this.Transaction, commands, completed);
+            return this.Engine.ExecuteTransaction(this.Connection, this.Transaction, commands, completed, false);
         }
 
         /// <summary>
@@ -1174,7 +1174,7 @@ namespace Garberex.Data
         {
             // Each inner array of parametersValues holds the values for one run of the same
             // command.
-            return this.Engine.ExecuteValues(this.Connection, this.Transaction, command, parametersValues, completed);
+            return this.Engine.ExecuteValues(this.Connection, this.Transaction, command, parametersValues, completed, false);
         }
         #endregion
 
@@ -1188,7 +1188,7 @@ namespace Garberex.Data
         {
             // The engine runs the command on this connection and transaction, and the rows are
             // read through rd.
-            return Engine.ExecuteReader(Connection, Transaction, rd, command);
+            return Engine.ExecuteReader(Connection, Transaction, rd, command, false);
         }
 
         /// <summary>
@@ -1254,7 +1254,7 @@ namespace Garberex.Data
         /// <param name="command">执行的命令</param>
         public ReaderResult<TResultValue> ExecuteReader<TResultValue>(ExecuteReaderHandler<TResultValue> rd, ExecuteCommand command)
         {
-            return Engine.ExecuteReader<TResultValue>(Connection, Transaction, rd, command);
+            return Engine.ExecuteReader<TResultValue>(Connection, Transaction, rd, command, false);
         }
 
         /// <summary>
