@@ -7,9 +7,7 @@ using System.Security.Cryptography;
 using System.Xml.Serialization;
 using Garberex.Dynamic;
 using Garberex.Serialization;
-using Garberex.IO;
 using Garberex;
-using Garberex.Reflection;
 
 namespace Garberex
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Garberex.Dynamic;
 using Garberex.Serialization;
-using Garberex.Net;
-using Garberex.IO;
 
 namespace Garberex
 {
