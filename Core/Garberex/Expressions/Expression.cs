@@ -19,7 +19,8 @@ namespace Garberex.Expressions
     }
 
     /// <summary>
-    /// Carries the value a handler gives for a parameter name; left null, the name counts as null.
+    /// Carries the value a handler gives for a parameter name; left null (or DBNull), the name
+    /// counts as null.
     /// </summary>
     public class ParameterArgs : EventArgs
     {
@@ -84,7 +85,8 @@ namespace Garberex.Expressions
                 var a = new ParameterArgs();
                 var handler = EvaluateParameter;
                 if (handler != null) handler(name, a);
-                args.Result = a.Result;
+                // A parameter set to null holds DBNull.Value; tests compare it with null.
+                args.Result = a.Result is DBNull ? null : a.Result;
             };
             e.EvaluateFunction += (name, args) =>
             {
