@@ -1,4 +1,4 @@
-using System.My;
+using System;
 using Garberex.Expressions;
 using System.Collections.Generic;
 using Garberex.Data.XSql;

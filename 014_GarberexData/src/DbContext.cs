@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.My;
 using Garberex.Expressions;
 
 namespace Garberex.Data

@@ -16,5 +16,9 @@ namespace System
         /// 当前数据库查询的上下文。
         /// </summary>
         public static QueryContext Context { get { return Engine == null ? null : Engine.Context; } }
+        /// <summary>
+        /// 设置当前数据库操作的环境。
+        /// </summary>
+        public static void SetEngine(QueryEngineBase engine) { Engine = engine; }
     }
 }

@@ -41,6 +41,10 @@ namespace Garberex.Data.XSql
 		}
 		string _Name;
 		public string Name { get { return _Name; } set { _Name = value; } }
+		public static readonly XSqlDocument Empty = new XSqlDocument(null);
+		public object Tag { get; set; }
+		string _Path;
+		public string Path { get { return _Path; } }
 		public ExecuteCommand CreateCommand(string name)
 		{
 			return CreateCommand(name, null);
@@ -74,11 +78,11 @@ namespace Garberex.Data.XSql
 		/// <summary>
 		/// A root element other than "document" throws NotSupportedException.
 		/// </summary>
-		void Load(XmlDocument document)
+		void Load(XDocument document)
 		{
-			var documentNode = document.DocumentElement;
+			var documentNode = document.Root;
 			if (documentNode.Name != NodeName)
-				throw new NotSupportedException(documentNode.InnerXml);
+				throw new NotSupportedException(documentNode.ToString());
 			AnalyzeXmlNodeChildren(null, documentNode);
 		}
 		XDocument CreateDocument()
@@ -133,11 +137,9 @@ namespace Garberex.Data.XSql
 		/// <param name="path"></param>
 		public void Load(string path)
 		{
-			XmlDocument document = new XmlDocument();
+			if (_Path == null) _Path = System.IO.Path.GetFullPath(path);
 			// With no resolver, external DTDs and entities are not fetched while loading.
-			document.XmlResolver = null;
-			document.Load(path);
-			Load(document);
+			Load(XDocument.Load(path, LoadOptions.SetLineInfo));
 		}
 		/// <summary>
 		/// 加载XML
@@ -145,22 +147,19 @@ namespace Garberex.Data.XSql
 		/// <param name="xml"></param>
 		public void LoadXml(string xml)
 		{
-			XmlDocument document = new XmlDocument();
-			document.XmlResolver = null;
-			document.LoadXml(xml);
-			Load(document);
+			Load(XDocument.Parse(xml, LoadOptions.SetLineInfo));
 		}
 		/// <summary>
 		/// 分析XmlNode子节点
 		/// </summary>
 		/// <param name="parent"></param>
 		/// <param name="parentXmlNode"></param>
-		internal void AnalyzeXmlNodeChildren(XSqlNodeBase parent, XmlNode parentXmlNode)
+		internal void AnalyzeXmlNodeChildren(XSqlNodeBase parent, XElement parentXmlNode)
 		{
 			// Previous advances only past nodes that were created. Comments, skipped elements and
 			// top-level includes do not break the sibling chain.
 			XSqlNodeBase previous = null;
-			foreach (XmlNode childXmlNode in parentXmlNode.ChildNodes)
+			foreach (XNode childXmlNode in parentXmlNode.Nodes())
 			{
 				XSqlNodeBase node = Analyze(childXmlNode, parent, previous);
 				if (node == null)
@@ -173,9 +172,9 @@ namespace Garberex.Data.XSql
 		#endregion
 
 		#region 分析节点
-		internal XSqlNodeBase AnalyzeElement(XmlNode xmlNode, XSqlNodeBase parent, XSqlNodeBase previous)
+		internal XSqlNodeBase AnalyzeElement(XElement xmlNode, XSqlNodeBase parent, XSqlNodeBase previous)
 		{
-			switch (xmlNode.Name)
+			switch (xmlNode.Name.LocalName)
 			{
 				case "include":
 					// A top-level include loads the referenced file into this same document.
@@ -184,7 +183,7 @@ namespace Garberex.Data.XSql
 					{
 						var path = xmlNode.TryGetAttribute("path");
 						if (!File.Exists(path))
-							throw new FileNotFoundException(xmlNode.InnerXml, path);
+							throw new FileNotFoundException(xmlNode.ToString(), path);
 						Load(path);
 						return null;
 					}
@@ -237,7 +236,7 @@ namespace Garberex.Data.XSql
 					AnalyzeXmlNodeChildren(xparams, xmlNode);
 					return xparams;
 				default:
-					throw new NotSupportedException(xmlNode.OuterXml);
+					throw new NotSupportedException(xmlNode.ToString());
 			}
 		}
 		/// <summary>
@@ -247,13 +246,13 @@ namespace Garberex.Data.XSql
 		/// <param name="parent"></param>
 		/// <param name="previous"></param>
 		/// <returns></returns>
-		internal XSqlNodeBase Analyze(XmlNode xmlNode, XSqlNodeBase parent, XSqlNodeBase previous)
+		internal XSqlNodeBase Analyze(XNode xmlNode, XSqlNodeBase parent, XSqlNodeBase previous)
 		{
 			XSqlNodeBase xsql;
 			switch (xmlNode.NodeType)
 			{
 				case XmlNodeType.Element:
-					xsql = AnalyzeElement(xmlNode, parent, previous);
+					xsql = AnalyzeElement((XElement)xmlNode, parent, previous);
 					if (xsql == null)
 					{
 						return null;

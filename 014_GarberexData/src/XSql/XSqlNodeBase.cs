@@ -64,13 +64,18 @@ namespace Garberex.Data.XSql
 		/// <summary>
 		/// The raw XML is kept before Load runs, so ToString shows the source even if Load throws.
 		/// </summary>
-		void IXSql.Load(XmlNode node)
+		void IXSql.Load(XNode node)
 		{
-			_Xml = node.OuterXml;
+			_Xml = node.ToString();
+			_LineNumber = ((IXmlLineInfo)node).LineNumber; _LinePosition = ((IXmlLineInfo)node).LinePosition;
 			Load(node);			
 		}
 
-		protected abstract void Load(XmlNode node);
+		int _LineNumber, _LinePosition;
+		public int LineNumber { get { return _LineNumber; } }
+		public int LinePosition { get { return _LinePosition; } }
+
+		protected abstract void Load(XNode node);
 
 		public abstract XObject CreateXObject();
 		protected void CreateXChildren(XElement element)
@@ -97,9 +102,9 @@ namespace Garberex.Data.XSql
 		/// <param name="node"></param>
 		/// <param name="attrName"></param>
 		/// <returns></returns>
-		protected string TryGetAttribute(XmlNode node, string attrName)
+		protected string TryGetAttribute(XNode node, string attrName)
 		{
-			XmlAttribute attribute = node.Attributes[attrName];
+			XAttribute attribute = ((XElement)node).Attribute(attrName);
 			if (attribute == null || String.IsNullOrEmpty(attribute.Value))
 			{			
 				return null;
@@ -112,9 +117,9 @@ namespace Garberex.Data.XSql
 		/// <param name="node"></param>
 		/// <param name="attrName"></param>
 		/// <returns></returns>
-		protected string GetAttribute(XmlNode node, string attrName)
+		protected string GetAttribute(XNode node, string attrName)
 		{
-			XmlAttribute attribute = node.Attributes[attrName];
+			XAttribute attribute = ((XElement)node).Attribute(attrName);
 			if (attribute == null || String.IsNullOrEmpty(attribute.Value))
 			{
 				ThrowException(XSqlError.UnfoundAttribute, attrName);
@@ -139,7 +144,7 @@ namespace Garberex.Data.XSql
 			get { return _Name; }
 			set { _Name = value; }
 		}
-		protected override void Load(XmlNode node)
+		protected override void Load(XNode node)
 		{
 			_Name = GetAttribute(node, "name");
 		}
@@ -190,7 +195,7 @@ namespace Garberex.Data.XSql
 			return x;
 		}
 
-		protected override void Load(XmlNode node)
+		protected override void Load(XNode node)
 		{
 			base.Load(node);
 			_To = TryGetAttribute(node, "to");

@@ -13,7 +13,7 @@ namespace Garberex.Data.XSql
 			get { return _Trim; }
 			set { _Trim = value; }
 		}
-		protected override void Load(XmlNode node)
+		protected override void Load(System.Xml.Linq.XNode node)
 		{
 			_Trim = TryGetAttribute(node, "trim");
 		}

@@ -107,7 +107,7 @@ namespace Garberex.Data.XSql
             }
             // Every message ends with the line, position and XML of the node, so node must not be
             // null or the constructor throws.
-            _Message += string.Format("\r\n行 {0} 行位置 {1}\r\nXML：\r\n{2}", node.LineNumber, node.LinePosition, node.Xml);
+            if (node != null) _Message += string.Format("\r\n行 {0} 行位置 {1}\r\nXML：\r\n{2}", node.LineNumber, node.LinePosition, node.Xml);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Garberex.Data.XSql
                 {
                     // With var "id", passes see "id_0", "id_1" and so on; the converter maps the
                     // template name to the current pass's name.
-                    newName = _Var + "_" + (index++);
+                    newName = _In + "_" + (index++);
                     sb.Append(Children.Compile(parameters));
                 }
                 // Removed after the loop so later siblings see the original names again; an
@@ -111,7 +111,7 @@ namespace Garberex.Data.XSql
 
                 foreach (var item in list)
                 {
-                    newName = _Var + "_" + index;
+                    newName = _In + "_" + index;
                     newIndexName = _Index + "_" + index;
                     // The index value is added as a real parameter, so "i_0", "i_1" reach the
                     // final command alongside the item names.

@@ -157,7 +157,7 @@ namespace Garberex.Data.XSql
             {
                 // Renames the caller's items in place with the engine prefix, so the collection is
                 // altered after this call.
-                item.Name = prefix + item.Name;
+                if (!item.Name.StartsWith(prefix)) item.Name = prefix + item.Name;
                 if (item.IsValid) col.Add(item);
             }
             return col;

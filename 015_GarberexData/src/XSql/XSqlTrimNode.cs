@@ -40,7 +40,7 @@ namespace Garberex.Data.XSql {
         #region Compile
         public override string Compile(XSqlParameterCollection parameters) {
             string text = Children.Compile(parameters);
-            if (text == null) return null;
+            if (string.IsNullOrWhiteSpace(text)) return null;
             //先頭の空白文字を除去して、自ら当たり障りのないprifixを付け、字句解析時の空白文字を意識しないような作話を行います。
             text = TrimText(text);
             return _Prefix + " " + text;

@@ -1,0 +1,7 @@
+namespace Garberex.Data.XSql {
+    /// <summary>
+    /// Else element following an if element.
+    /// </summary>
+    public interface IXSqlElseNode : IXSql {
+    }
+}
