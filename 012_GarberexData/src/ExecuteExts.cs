@@ -28,11 +28,19 @@ namespace Garberex.Data
             DbCommand command = result.Command;
             if (command != null)
             {
-                log.Append(command.CommandText);
-                foreach (DbParameter parameter in command.Parameters)
+                try
                 {
-                    log.Append("; ").Append(result.QueryEngine == null ? parameter.ParameterName : result.QueryEngine.DescribeParameter(parameter));
-                    log.Append(" = ").Append(Convert.IsDBNull(parameter.Value) ? "NULL" : Convert.ToString(parameter.Value));
+                    log.Append(command.CommandText);
+                    foreach (DbParameter parameter in command.Parameters)
+                    {
+                        log.Append("; ").Append(result.QueryEngine == null ? parameter.ParameterName : result.QueryEngine.DescribeParameter(parameter));
+                        log.Append(" = ").Append(Convert.IsDBNull(parameter.Value) ? "NULL" : Convert.ToString(parameter.Value));
+                    }
+                }
+                catch (ObjectDisposedException)
+                {
+                    // A command stopped by ExecuteCommand.AbortExecuting has been disposed.
+                    log.Append("(disposed command)");
                 }
             }
             return log.Append(result.IsSucceed ? " => OK" : " => " + result).ToString();
