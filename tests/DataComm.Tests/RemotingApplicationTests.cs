@@ -14,6 +14,8 @@ namespace Garberex.DataComm.Tests
     public interface IInstanceId { int Id(); }
     public interface IFailing { int Fail(string message); }
     public interface IGuarded { int Ping(); }
+    public interface INamed { string Name { get; } }
+    public interface IRefs : INamed { int Twice(ref int value, out string text); }
 
     public class Counter : ICounter
     {
@@ -33,6 +35,12 @@ namespace Garberex.DataComm.Tests
         readonly int id = Interlocked.Increment(ref last);
         public int Id() { return id; }
         public int Ping() { return 1; }
+    }
+
+    public class Refs : IRefs
+    {
+        public string Name { get { return "refs"; } }
+        public int Twice(ref int value, out string text) { value *= 2; text = "t" + value; return -value; }
     }
 
     public class Failing : IFailing
@@ -62,6 +70,7 @@ namespace Garberex.DataComm.Tests
             host.AddService<IInstanceId>("Custom", typeof(Instance), InstanceRegisterMode.Custom).InstanceCreating += (s, e) => e.Instance = CustomInstance;
             host.AddService<IGuarded>("Guarded", typeof(Instance));
             host.AddService<IFailing>("Failing", typeof(Failing));
+            host.AddService<IRefs>("Refs", typeof(Refs));
             var quiet = application.AddHost("Quiet", QuietPort, false);
             quiet.Address = IPAddress.Loopback;
             quiet.AddService<IFailing>("Failing", typeof(Failing));
@@ -142,6 +151,19 @@ namespace Garberex.DataComm.Tests
             Assert.Equal(id("Global"), id("Global2"));         // one per type, across services
             Assert.NotEqual(id("Default"), id("Global"));
             Assert.Equal(app.CustomInstance.Id(), id("Custom")); // InstanceCreating's
+        }
+
+        [Fact]
+        public void ProxyCarriesRefOutValuesAndInheritedMembers()
+        {
+            var proxy = app.Proxy<IRefs>("Refs");
+            int value = 21;
+            string text = null;
+            Assert.Equal(-42, Loopback.Bounded(() => proxy.Twice(ref value, out text)));
+            Assert.Equal(42, value);
+            Assert.Equal("t42", text);
+            Assert.Equal("refs", Loopback.Bounded(() => proxy.Name)); // property of the base interface
+            ProxyFactory.Destroy(proxy);
         }
 
         [Fact]
