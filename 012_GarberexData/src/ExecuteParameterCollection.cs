@@ -87,11 +87,6 @@ namespace Garberex.Data
         }
 
         /// <summary>
-        /// 获取指定位置的参数。
-        /// </summary>
-        public ExecuteParameter this[int index] { get { return _Items[index]; } }
-
-        /// <summary>
         /// 添加一个参数；同名（不区分大小写）的参数已存在时引发 ArgumentException。
         /// </summary>
         public void Add(ExecuteParameter parameter)
