@@ -45,8 +45,6 @@ namespace Garberex.Expressions
         private readonly EvaluateOptions _Options;
         private NCalc.Expression _Inner;
 
-        public Expression(string expression) : this(expression, EvaluateOptions.None) { }
-
         public Expression(string expression, EvaluateOptions options)
         {
             _Text = expression;
@@ -59,8 +57,6 @@ namespace Garberex.Expressions
         public event EvaluateParameterHandler EvaluateParameter;
 
         public Dictionary<string, UserFunction> Functions { get; set; }
-
-        public EvaluateOptions Options { get { return _Options; } }
 
         public object Evaluate()
         {
@@ -98,11 +94,6 @@ namespace Garberex.Expressions
                 args.Result = f(values);
             };
             return _Inner = e;
-        }
-
-        public override string ToString()
-        {
-            return _Text;
         }
     }
 }
