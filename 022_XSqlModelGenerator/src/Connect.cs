@@ -244,7 +244,7 @@ namespace XSqlModelGenerator
             object[] contextGUIDS = new object[] { };
             Commands2 commands = (Commands2)_applicationObject.Commands;// 可以与菜单绑定的命令项集合
 
-            CommandBar contextMenu = _applicationObject.CommandBars["Context Menus"];// 固定名称 visual studio窗体快捷菜单集合
+            CommandBar contextMenu = ((CommandBars)_applicationObject.CommandBars)["Context Menus"];// 固定名称 visual studio窗体快捷菜单集合
             CommandBarPopup projsolItem = (CommandBarPopup)contextMenu.Controls["Project and Solution Context Menus"];
             CommandBarPopup projItem = (CommandBarPopup)projsolItem.Controls["Project"];
             CommandBarPopup solutionItem = (CommandBarPopup)projsolItem.Controls["Solution"];
@@ -278,7 +278,7 @@ namespace XSqlModelGenerator
             string toolsMenuName = "Tools";// 菜单项名称
 
             //将菜单项添加到 visual stuido的菜单栏中
-            CommandBar menuBarCommandBar = _applicationObject.CommandBars["MenuBar"];// 固定名称，菜单栏
+            CommandBar menuBarCommandBar = ((CommandBars)_applicationObject.CommandBars)["MenuBar"];// 固定名称，菜单栏
             // Menus are looked up by their fixed names; a missing one throws here, outside the
             // try, and reaches the catch in OnConnection.
             CommandBarControl toolsControl = menuBarCommandBar.Controls[toolsMenuName];
@@ -320,7 +320,7 @@ namespace XSqlModelGenerator
                 SetControlPicture(item, Global.AppImage);
                 
                 //将菜单项添加到visio stuido的右键快捷菜单项中
-                CommandBar contextMenu = _applicationObject.CommandBars["Context Menus"];// 固定名称 visual studio窗体快捷菜单集合
+                CommandBar contextMenu = ((CommandBars)_applicationObject.CommandBars)["Context Menus"];// 固定名称 visual studio窗体快捷菜单集合
                 CommandBarPopup projsolItem = (CommandBarPopup)contextMenu.Controls["Project and Solution Context Menus"];
                 CommandBarPopup projItem = (CommandBarPopup)projsolItem.Controls["Project"];
                 CommandBarPopup solutionItem = (CommandBarPopup)projsolItem.Controls["Solution"];
@@ -573,7 +573,7 @@ namespace XSqlModelGenerator
             // Unlisted providers return null, so callers must check before use.
             switch (provider)
             {
-                case Garberex.Data.QueryEngineProvider.MsSql:
+                case Garberex.Data.QueryEngineProvider.Microsoft_SQL_Server:
                     return new Garberex.Data.MsSqlQuery(connectionString);
                 case Garberex.Data.QueryEngineProvider.SQLite:
                     return new Garberex.Data.SQLiteQuery(connectionString);

@@ -202,10 +202,10 @@ namespace XSqlModelGenerator
         {
             switch (_ConnectionProvider)
             {
-                case QueryEngineProvider.SqlServer:
+                case QueryEngineProvider.Microsoft_SQL_Server:
                     return new MsSqlQuery(_ConnectionString);
-                case QueryEngineProvider.Access:
-                case QueryEngineProvider.Excel:
+                case QueryEngineProvider.Microsoft_OleDb_Before_2003:
+                case QueryEngineProvider.Microsoft_OleDb_After_2007:
                     return new OleDbQuery(_ConnectionString);
                 case QueryEngineProvider.SQLite:
                     return new SQLiteQuery(_ConnectionString);
@@ -255,11 +255,11 @@ namespace XSqlModelGenerator
                 case QueryEngineProvider.SQLite:
                     SqlGenerator = new SQLiteGenerator(engine);
                     break;
-                case QueryEngineProvider.SqlServer:
+                case QueryEngineProvider.Microsoft_SQL_Server:
                     SqlGenerator = new MsSqlGenerator(engine);
                     break;
-                case QueryEngineProvider.Access:
-                case QueryEngineProvider.Excel:
+                case QueryEngineProvider.Microsoft_OleDb_Before_2003:
+                case QueryEngineProvider.Microsoft_OleDb_After_2007:
                 case QueryEngineProvider.MySql:
                 default:
                     return "骚蕊，暂时不支持此类型的数据库。";

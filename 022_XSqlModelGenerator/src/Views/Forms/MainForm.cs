@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Windows.Forms;
 using EnvDTE;
-using Garberex.Utils;
 using StringComparer = System.StringComparer;
 using StringComparison = System.StringComparison;
 using XSqlModelGenerator.Views.Share;

@@ -379,7 +379,7 @@ namespace XSqlModelGenerator.Views.Forms
 			// 
 			this.edit_ConnectionString.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
 						| System.Windows.Forms.AnchorStyles.Right)));
-			this.edit_ConnectionString.BrowserMode = XSqlModelGenerator.Views.Share.TextButtonBrowserMode.Default;
+			this.edit_ConnectionString.BrowserMode = XSqlModelGenerator.Views.Share.TextButtonBrowserMode.None;
 			this.edit_ConnectionString.ButtonText = "...";
 			this.edit_ConnectionString.ButtonWidth = 31;
 			this.edit_ConnectionString.CustomFolder = null;

@@ -26,12 +26,12 @@ namespace XSqlModelGenerator.Views.Share
 		{
 			switch (provider)
 			{
-				case Garberex.Data.QueryEngineProvider.MSSQL:
+				case Garberex.Data.QueryEngineProvider.Microsoft_SQL_Server:
 					propertyGrid1.SelectedObject = new System.Data.SqlClient.SqlConnectionStringBuilder(connectionString);
 					break;
 
-				case Garberex.Data.QueryEngineProvider.OLE:
-				case Garberex.Data.QueryEngineProvider.ODBC:
+				case Garberex.Data.QueryEngineProvider.Microsoft_OleDb_Before_2003:
+				case Garberex.Data.QueryEngineProvider.Microsoft_OleDb_After_2007:
 					propertyGrid1.SelectedObject = new System.Data.OleDb.OleDbConnectionStringBuilder(connectionString);
 					break;
 
@@ -43,7 +43,7 @@ namespace XSqlModelGenerator.Views.Share
 					propertyGrid1.SelectedObject = new DDTek.Oracle.OracleConnectionStringBuilder(connectionString);
 					break;
 
-				case Garberex.Data.QueryEngineProvider.MySQL:
+				case Garberex.Data.QueryEngineProvider.MySql:
 					propertyGrid1.SelectedObject = new MySql.Data.MySqlClient.MySqlConnectionStringBuilder(connectionString);
 					break;
 
