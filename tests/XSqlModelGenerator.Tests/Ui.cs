@@ -146,6 +146,7 @@ namespace XSqlModelGenerator.Tests
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "xsqlgen-" + Guid.NewGuid().ToString("N"));
             Solution = Program.PrepareSample(Folder);
             Dte = new Dte(Solution, typeof(Connect).Assembly.Location);
+            Global.ColumnsCache.Clear(); // keyed by table name only: the sample's tables stand in every session
         }
 
         public string Database { get { return Path.Combine(Folder, "sample.db"); } }
