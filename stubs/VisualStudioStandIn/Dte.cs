@@ -1,6 +1,6 @@
 // STAND-IN for Visual Studio's DTE objects that 022 XSqlModelGenerator calls (see StandIn.cs):
 // the solution, its projects and project items, backed by a real .sln and .csproj folder on disk
-// (adding an item or setting its CopyToOutputDirectory edits the .csproj), the output pane
+// (adding an item or setting its CopyToOutputDirectory edits the .csproj and raises ItemAdded), the output pane
 // (written to the console), ItemOperations.OpenFile, the main window and the add-in object.
 using System;
 using System.Collections;
@@ -17,7 +17,8 @@ namespace VisualStudioStandIn
     {
         public Dte(string solutionPath, string addInPath)
         {
-            Solution = StandIn.Of<EnvDTE.Solution>(new SolutionModel(solutionPath));
+            Events = StandIn.Of<EnvDTE80.Events2>(new EventsModel());
+            Solution = StandIn.Of<EnvDTE.Solution>(new SolutionModel(solutionPath, (EventsModel)StandIn.Target(Events)));
             Windows = StandIn.Of<EnvDTE.Windows>(new WindowsModel(Output));
             Commands = StandIn.Of<EnvDTE80.Commands2>(new CommandsModel());
             CommandBars = StandIn.Of<Microsoft.VisualStudio.CommandBars.CommandBars>(CommandBarModel.VisualStudioBars());
@@ -35,6 +36,7 @@ namespace VisualStudioStandIn
         public List<string> OpenedFiles { get; } = new List<string>();
 
         public EnvDTE.Solution Solution { get; }
+        public EnvDTE.Events Events { get; }
         public EnvDTE.Windows Windows { get; }
         public EnvDTE.Commands Commands { get; }
         public object CommandBars { get; }
@@ -102,18 +104,33 @@ namespace VisualStudioStandIn
         public void Activate() { }
     }
 
+    public class EventsModel
+    {
+        private readonly ItemEventsModel _Items = new ItemEventsModel();
+        public EnvDTE.ProjectItemsEvents ProjectItemsEvents { get { return StandIn.Of<EnvDTE.ProjectItemsEvents>(_Items); } }
+        internal void Added(EnvDTE.ProjectItem item) { _Items.Raise(item); }
+    }
+
+    /// <summary>Raises ItemAdded when an item is added to a project.</summary>
+    public class ItemEventsModel
+    {
+        public event EnvDTE._dispProjectItemsEvents_ItemAddedEventHandler ItemAdded;
+        public event EnvDTE._dispProjectItemsEvents_ItemRemovedEventHandler ItemRemoved;
+        internal void Raise(EnvDTE.ProjectItem item) { ItemAdded?.Invoke(item); }
+    }
+
     public class SolutionModel
     {
         private readonly List<EnvDTE.Project> _Projects = new List<EnvDTE.Project>();
 
         /// <summary>Reads the projects listed in the .sln (Project(...) = "Name", "relative\path.csproj", ...).</summary>
-        public SolutionModel(string path)
+        public SolutionModel(string path, EventsModel events)
         {
             FullName = path;
             foreach (Match m in Regex.Matches(File.ReadAllText(path), "^Project\\(\"[^\"]*\"\\) = \"([^\"]*)\", \"([^\"]*\\.csproj)\"", RegexOptions.Multiline))
             {
                 var relative = m.Groups[2].Value;
-                _Projects.Add(StandIn.Of<EnvDTE.Project>(new ProjectModel(m.Groups[1].Value, relative, Path.Combine(Path.GetDirectoryName(path), relative.Replace('\\', Path.DirectorySeparatorChar)))));
+                _Projects.Add(StandIn.Of<EnvDTE.Project>(new ProjectModel(events, m.Groups[1].Value, relative, Path.Combine(Path.GetDirectoryName(path), relative.Replace('\\', Path.DirectorySeparatorChar)))));
             }
         }
 
@@ -131,8 +148,9 @@ namespace VisualStudioStandIn
         public const string FileKind = "{6BB5F8EE-4483-11D3-8BCF-00C04F8EC28C}";
         private readonly ItemsModel _Items;
 
-        public ProjectModel(string name, string uniqueName, string fullName)
+        public ProjectModel(EventsModel events, string name, string uniqueName, string fullName)
         {
+            Events = events;
             Name = name;
             UniqueName = uniqueName;
             FullName = fullName;
@@ -150,6 +168,7 @@ namespace VisualStudioStandIn
 
         public EnvDTE.Project Self { get; }
         internal ItemsModel RootItems { get { return _Items; } }
+        internal EventsModel Events { get; }
         public string Name { get; }
         public string UniqueName { get; }
         public string FullName { get; }
@@ -169,12 +188,13 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>Adds an item element (Compile, None, Folder) to the .csproj, or sets one of its metadata.</summary>
-        internal void Edit(string kind, string include, string metadata, string value)
+        internal bool Edit(string kind, string include, string metadata, string value)
         {
             var doc = XDocument.Load(FullName);
             var ns = doc.Root.Name.Namespace;
             var element = doc.Root.Descendants().FirstOrDefault(e => e.Parent.Name.LocalName == "ItemGroup" && (string)e.Attribute("Include") == include);
-            if (element == null)
+            bool added = element == null;
+            if (added)
             {
                 var group = doc.Root.Elements(ns + "ItemGroup").FirstOrDefault(g => g.Elements(ns + kind).Any());
                 if (group == null) doc.Root.Add(group = new XElement(ns + "ItemGroup"));
@@ -182,6 +202,7 @@ namespace VisualStudioStandIn
             }
             if (metadata != null) element.SetElementValue(ns + metadata, value);
             doc.Save(FullName);
+            return added;
         }
     }
 
@@ -245,15 +266,19 @@ namespace VisualStudioStandIn
         public EnvDTE.ProjectItem AddFromFile(string fileName)
         {
             string relative = Relative(fileName);
-            _Project.Edit(fileName.EndsWith(".cs", StringComparison.OrdinalIgnoreCase) ? "Compile" : "None", relative, null, null);
-            return _Project.RootItems.File(relative).Self;
+            bool added = _Project.Edit(fileName.EndsWith(".cs", StringComparison.OrdinalIgnoreCase) ? "Compile" : "None", relative, null, null);
+            var item = _Project.RootItems.File(relative).Self;
+            if (added) _Project.Events.Added(item);
+            return item;
         }
 
         public EnvDTE.ProjectItem AddFromDirectory(string directory)
         {
             string relative = Relative(directory);
-            _Project.Edit("Folder", relative + "\\", null, null);
-            return _Project.RootItems.Folder(relative).Self;
+            bool added = _Project.Edit("Folder", relative + "\\", null, null);
+            var item = _Project.RootItems.Folder(relative).Self;
+            if (added) _Project.Events.Added(item);
+            return item;
         }
     }
 

@@ -145,6 +145,7 @@ namespace XSqlModelGenerator.Tests
                 Node(tree, "Table", "sys").Checked = true; // ticks sys_role and sys_user
                 Ui.Find<Button>(main, "btn_Generator").PerformClick();
                 Ui.Find<Button>(main, "btn_Generator").PerformClick();
+                Assert.NotNull(Node(tree, "XSql", "sys_userModel")); // the item added to the project shows up once
                 Close(main);
             });
 
