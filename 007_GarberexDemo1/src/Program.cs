@@ -14,6 +14,7 @@ namespace GarberexDemo1
             Console.WriteLine((string)result);
             // Waits for Enter so the process, and the server with it, keeps running.
             Console.ReadLine();
+            Garberex.DataComm.Remoting.Server.RemotingApplication.Close();
         }
     }
 }
