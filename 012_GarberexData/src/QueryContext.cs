@@ -1533,9 +1533,10 @@ namespace Garberex.Data
         }
 
         /// <summary>
-        /// Runs Close when the context is collected without Close or Dispose having been called.
+        /// Runs Close when the context is collected. The connection may have been finalized first
+        /// (at process exit it often is), so nothing Close throws leaves the finalizer.
         /// </summary>
-        ~QueryContext() { this.Close(); }
+        ~QueryContext() { try { this.Close(); } catch (Exception) { ;; } }
         #endregion
     }
 }

@@ -1359,10 +1359,7 @@ namespace Garberex.Data
             {
                 if (connection.State == ConnectionState.Closed)
                     connection.Open();
-                // CloseConnection closes the connection when the reader is disposed, even when
-                // autoClosed is false. A caller that shares this connection or transaction finds
-                // it closed afterwards. The untyped overload does not pass this flag.
-                using (dataReader = dbCommand.ExecuteReader(CommandBehavior.CloseConnection))
+                using (dataReader = dbCommand.ExecuteReader(autoClosed ? CommandBehavior.CloseConnection : CommandBehavior.Default))
                 {
                     result = rd(dataReader);
                 }

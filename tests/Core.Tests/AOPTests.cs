@@ -100,13 +100,13 @@ namespace Garberex.Tests
             RecordingHandler closed = new RecordingHandler(), events = new RecordingHandler();
             AOPSetting.RegisterHandler<ClosedAccount>(closed);
             AOPSetting.RegisterHandler<EventAccount>(events);
-            AOPSetting.Enabled = false;
             try
             {
                 // Mono calls a method straight on a new object's expression, past its proxy: keep locals.
                 ClosedAccount closedAccount = new ClosedAccount();
-                EventAccount eventAccount = new EventAccount();
                 Assert.Equal(4, closedAccount.Deposit(4));
+                AOPSetting.Enabled = false;
+                EventAccount eventAccount = new EventAccount();
                 Assert.Equal(6, eventAccount.Deposit(6));
             }
             finally

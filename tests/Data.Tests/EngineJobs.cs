@@ -164,6 +164,18 @@ namespace Garberex.Data.Tests
             Assert.Equal(1L, Count("id = 9"));
         }
 
+        [Fact]
+        public void TypedReaderInAContextTransactionLeavesItOpenForCommit()
+        {
+            QueryContext context = Engine.Context;
+            context.OpenTransaction();
+            Ok(context.ExecuteNonQuery("INSERT INTO " + T + " (id, name) VALUES (3, 'c')"));
+            Assert.Equal(3L, context.ExecuteReader<long>(r => { r.Read(); return Convert.ToInt64(r[0]); }, "SELECT COUNT(*) FROM " + T).Value);
+            Ok(context.Commit());
+            context.Close();
+            Assert.Equal(1L, Count("id = 3"));
+        }
+
         // Job 5
         [Fact]
         public void Job5_EventsAbortManagerAndSchema()

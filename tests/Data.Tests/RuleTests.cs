@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using Garberex.Data;
 using Xunit;
 
@@ -94,6 +95,19 @@ namespace Garberex.Data.Tests
             Assert.Equal(1, rolledBack.ErrorIndex);
             Assert.Same(ExecuteAbortException.Instance, rolledBack.Exception);
             Assert.Equal(2L, Count());
+        }
+
+        [Fact]
+        public void ClosedContextIsFinalizedAfterItsConnectionWithoutThrowing()
+        {
+            // At process exit the connection may be finalized before the context. The test host swallows
+            // a finalizer's exception, so the finalizer is run here directly, as the runtime runs it.
+            QueryContext context = Engine.Context;
+            Assert.Equal(1L, (long)context.ExecuteScalar("SELECT COUNT(*) FROM t").Value);
+            context.Close();
+            context.ContextConnection.Dispose();
+            typeof(QueryContext).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(context, null);
+            GC.SuppressFinalize(context);
         }
 
         [Fact]

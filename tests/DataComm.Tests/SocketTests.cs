@@ -126,21 +126,23 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void SyncMessageOfExactlyOneBufferIsNotMergedWithTheNext()
+        public void SyncMessagesOfOneBufferAndLargerArriveWholeAndApart()
         {
             int port = Loopback.FreePort();
             var server = new SocketServer(ProtocolMode.Tcp, "127.0.0.1", port);
-            var lengths = new Inbox<int>();
-            server.Received += (s, e) => lengths.Add(e.Data.Length);
+            var received = new Inbox<byte[]>();
+            server.Received += (s, e) => received.Add(e.Data);
             var client = new SocketClient(ProtocolMode.Tcp, "127.0.0.1", port);
+            byte[] one = Enumerable.Range(0, SocketBase.DefaultBufferLength).Select(i => (byte)(i % 255 + 1)).ToArray();
+            byte[] large = Enumerable.Range(0, 20000).Select(i => (byte)(i % 251 + 1)).ToArray();
             server.Open();
             try
             {
                 client.Open();
-                client.BeginSend(new byte[SocketBase.DefaultBufferLength]); // padded with one 0 byte as an end mark
-                Assert.Equal(SocketBase.DefaultBufferLength, lengths.Wait(1)[0]);
-                client.BeginSend(new byte[10]);
-                Assert.Equal(10, lengths.Wait(2)[1]);
+                client.BeginSend(one); // padded with one 0 byte as an end mark
+                Assert.Equal(one, received.Wait(1)[0]);
+                client.BeginSend(large);
+                Assert.Equal(large, received.Wait(2)[1]);
             }
             finally { client.Close(); server.Close(); }
         }

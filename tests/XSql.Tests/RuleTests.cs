@@ -36,6 +36,17 @@ namespace XSql.Tests
         }
 
         [Fact]
+        public void Bind_with_type_and_size_converts_sizes_and_runs()
+        {
+            var engine = Sqlite.NewEngine();
+            var doc = XSqlManager.Create(engine, "<document><xsql name='t'>SELECT COUNT(*) FROM Users WHERE UID = #{UID,int,4}</xsql></document>");
+            var command = doc.CreateCommand("t", P("UID", "3"));
+            Assert.Equal(DbType.Int32, command.Parameters["@UID"].Type);
+            Assert.Equal(4, command.Parameters["@UID"].Size);
+            Assert.Equal(1L, Count(engine, command));
+        }
+
+        [Fact]
         public void Foreach_binds_each_item_of_the_list()
         {
             var engine = Sqlite.NewEngine();

@@ -87,11 +87,12 @@ namespace Garberex.Data.XSql
                 else
                 {
                     // With a type, only "#{" is cut here; "#{id, x}" gives the name "id".
+                    // The closing "}" is cut from the last part: the type, or the size when one is given.
                     _Name = _Name.Substring(2);
-                    _Type = t[1].Trim().RemoveEnd();
+                    _Type = t.Length > 2 ? t[1].Trim() : t[1].Trim().RemoveEnd();
                     if (t.Length > 2)
                     {
-                        _Size = int.Parse(t[2].Trim());
+                        _Size = int.Parse(t[2].Trim().RemoveEnd());
                     }
                 }
             }

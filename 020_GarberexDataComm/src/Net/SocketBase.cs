@@ -96,7 +96,6 @@ namespace Garberex.DataComm.Net
                     RaiseReceived(state.RemoteSocket, state.MergeBytes());
                 }
             }
-            System.Array.Clear(state.Buffer, 0, length);
             BeginReceive(state);
         }
 
