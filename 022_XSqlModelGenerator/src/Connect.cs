@@ -556,13 +556,16 @@ namespace XSqlModelGenerator
             Msg.IsSuccess(SolutionSetting.Load(GetSolutionSettingPath()));
             
             var r = SolutionSetting.Current.Validation();
-            // The || short-circuits, so the settings dialog opens only when validation fails, and
-            // then only OK lets Init succeed.
-            if (r.IsSucceed || new XSqlModelGenerator.Views.Forms.SolutionSettingForm() { Tag = 1 }.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            // The settings dialog opens only when validation fails, and then only OK lets Init
+            // succeed. It is disposed once it has closed.
+            if (r.IsSucceed)
             {
                 return true;
             }
-            return false;
+            using (var form = new XSqlModelGenerator.Views.Forms.SolutionSettingForm() { Tag = 1 })
+            {
+                return form.ShowDialog() == System.Windows.Forms.DialogResult.OK;
+            }
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace ICSharpCode.TextEditor.Gui.CompletionWindow
         readonly ICompletionDataProvider provider;
         readonly TextArea area;
         readonly ListBox list = new ListBox { DrawMode = DrawMode.OwnerDrawFixed, TabStop = false, IntegralHeight = false };
-        bool closed;
+        bool closed, chosen;
 
         public int StartOffset { get; set; }
         public int EndOffset { get; set; }
@@ -126,6 +126,7 @@ namespace ICSharpCode.TextEditor.Gui.CompletionWindow
             string typed = area.Document.GetText(StartOffset, offset - StartOffset);
             int index = typed.Length == 0 ? -1 : list.FindString(typed);
             if (index >= 0) list.SelectedIndex = index;
+            chosen = index >= 0;
         }
 
         bool DialogKey(Keys key)
@@ -135,6 +136,7 @@ namespace ICSharpCode.TextEditor.Gui.CompletionWindow
                 case Keys.Up: case Keys.Down: case Keys.PageUp: case Keys.PageDown:
                     int step = key == Keys.Up ? -1 : key == Keys.Down ? 1 : key == Keys.PageUp ? -8 : 8;
                     list.SelectedIndex = Math.Max(0, Math.Min(list.Items.Count - 1, list.SelectedIndex + step));
+                    chosen = true;
                     return true;
                 case Keys.Enter: case Keys.Tab:
                     InsertSelectedItem('\n');
@@ -146,11 +148,18 @@ namespace ICSharpCode.TextEditor.Gui.CompletionWindow
             return false;
         }
 
-        /// <summary>Called with each typed char; true means the char is consumed.</summary>
+        /// <summary>
+        /// Called with each typed char; true means the char is consumed. An insertion key inserts the
+        /// item only once one is chosen, by typing its start or with the arrow keys; before that it
+        /// closes the list and is typed as it is (so "&lt;/" stays "&lt;/").
+        /// </summary>
         public bool ProcessKeyEvent(char ch)
         {
-            if (provider.ProcessKey(ch) == CompletionDataProviderKeyResult.InsertionKey)
+            if (provider.ProcessKey(ch) != CompletionDataProviderKeyResult.InsertionKey)
+                return false;
+            if (chosen)
                 return InsertSelectedItem(ch);
+            Close();
             return false;
         }
 

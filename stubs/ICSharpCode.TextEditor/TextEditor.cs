@@ -108,9 +108,14 @@ namespace ICSharpCode.TextEditor
             return text.Replace("\t", "    ");
         }
 
+        /// <summary>The x of a column; text is drawn and the caret shown there.</summary>
         int ColumnX(string line, int column)
         {
-            return Gutter + TextRenderer.MeasureText(Expand(line.Substring(0, Math.Min(column, line.Length))), editor.TextEditorProperties.Font, Size.Empty, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix).Width;
+            // Mono measures no trailing white space, so a mark after the text is measured and taken off.
+            var font = editor.TextEditorProperties.Font;
+            var flags = TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix;
+            return Gutter + TextRenderer.MeasureText(Expand(line.Substring(0, Math.Min(column, line.Length))) + "|", font, Size.Empty, flags).Width
+                - TextRenderer.MeasureText("|", font, Size.Empty, flags).Width;
         }
 
         string LineText(int line)
@@ -148,7 +153,7 @@ namespace ICSharpCode.TextEditor
                     string part = Expand(text.Substring(start, p - start));
                     bool isMarkup = markup != null && part.StartsWith("<");
                     TextRenderer.DrawText(e.Graphics, part, font, new Point(x, y), isMarkup ? markup.Color : def.Color, flags);
-                    x += TextRenderer.MeasureText(part, font, Size.Empty, flags).Width;
+                    x = ColumnX(text, p);
                     start = p;
                 }
                 if (marker != null && marker.IsFolded)
@@ -200,6 +205,9 @@ namespace ICSharpCode.TextEditor
             }
             return base.IsInputKey(keyData);
         }
+
+        /// <summary>Every character goes to the editor while it has the focus, none to a menu mnemonic.</summary>
+        protected override bool IsInputChar(char charCode) { return true; }
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {

@@ -55,6 +55,9 @@ namespace XSqlModelGenerator.Tests
                 Assert.Contains("COM/ActiveX support is not implemented", Ui.Messages); // mono has no COM pictures for the menu button
                 Assert.Equal(Path.Combine(session.Folder, "App", "Models") + Path.DirectorySeparatorChar, SolutionSetting.Current.ModelPath.FullName);
                 Assert.True(File.Exists(SolutionSetting.SettingPath));
+                Ui.Find<Button>(main, "btn_Setting").PerformClick();
+                Assert.Equal(2, session.SettingForms.Count);
+                Assert.All(session.SettingForms, form => Assert.True(form.IsDisposed)); // from Init and from the button
                 Close(main);
 
                 // Next start of the same solution: the saved settings are valid, no settings form.

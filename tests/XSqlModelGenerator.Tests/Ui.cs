@@ -140,6 +140,7 @@ namespace XSqlModelGenerator.Tests
         public readonly string Solution;
         public readonly Dte Dte;
         public readonly Connect Connect = new Connect();
+        public readonly List<SolutionSettingForm> SettingForms = new List<SolutionSettingForm>();
 
         public Session(string folder = null)
         {
@@ -165,6 +166,7 @@ namespace XSqlModelGenerator.Tests
         {
             Ui.When<SolutionSettingForm>(form =>
             {
+                SettingForms.Add(form);
                 PickFolder(form, "edit_ModelPath", "Models");
                 PickFolder(form, "edit_XSqlPath", "XSql");
                 Ui.Find<ComboBox>(form, "edit_ConnectionProvider").SelectedItem = Garberex.Data.QueryEngineProvider.SQLite;

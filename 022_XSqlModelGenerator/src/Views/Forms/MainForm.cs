@@ -282,8 +282,10 @@ namespace XSqlModelGenerator.Views.Forms
         }
         private void btn_Setting_Click(object sender, EventArgs e)
         {
-            SolutionSettingForm form = new SolutionSettingForm();
-            if (form.ShowDialog() == DialogResult.OK) InitObjects();
+            using (SolutionSettingForm form = new SolutionSettingForm())
+            {
+                if (form.ShowDialog() == DialogResult.OK) InitObjects();
+            }
         }
         public void GetSelectedObjects(List<TreeNode> tableNames, TreeNodeCollection nodes)
         {
