@@ -173,11 +173,16 @@ namespace Garberex.DataComm.Net.Async
             connectto.WaitOne(ConnectTimeout, true);
             if (isConnected)
             {
-                if (connectEx != null) throw connectEx;
+                if (connectEx != null)
+                {
+                    _Server.Close();
+                    throw connectEx;
+                }
             }
             else
             {
                 isTimeout = true;
+                _Server.Close();
                 throw new TimeoutException();
             }
         }
@@ -204,10 +209,10 @@ namespace Garberex.DataComm.Net.Async
                 // Errors from Shutdown are ignored so that Close still runs.
                 try { _Server.Shutdown(SocketShutdown.Both); }
                 catch (Exception) { }
-                _Server.Close();
             }
+            _Server.Close();
             // Set is called whether or not the socket was still connected.
-            ServerSendArgs.Set();
+            if (ServerSendArgs != null) ServerSendArgs.Set();
             _Server = null;
         }
 
