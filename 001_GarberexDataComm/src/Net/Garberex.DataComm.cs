@@ -249,6 +249,7 @@ namespace Garberex.DataComm.Remoting.Client
 		}
 
 		private long InvokingCount = 0;
+		private long TokenSeed = 0;
 		private bool _SyncInvokMethod = true;
 		private readonly object InvokingSyncObject = new object();
 		private readonly Dictionary<long, AutoResetEvent> WaitingList = new Dictionary<long, AutoResetEvent>(1024);
@@ -323,10 +324,13 @@ namespace Garberex.DataComm.Remoting.Client
 		{
 			var remotingResult = e.GetEntity<RemotingResult>();
 			var token = remotingResult.Token;
-			ResultList.Add(remotingResult.Token, remotingResult);
-			// The result is stored before the handle is set, so the caller blocked in WaitOne
-			// finds it under its token.
-			WaitingList[token].Set();
+			lock (WaitingList)
+			{
+				ResultList.Add(remotingResult.Token, remotingResult);
+				// The result is stored before the handle is set, so the caller blocked in WaitOne
+				// finds it under its token.
+				WaitingList[token].Set();
+			}
 		}
 
 		private void CloseConnection()
@@ -364,14 +368,18 @@ namespace Garberex.DataComm.Remoting.Client
 				Monitor.Enter(InvokingSyncObject);
 			using (var waitHandle = new AutoResetEvent(false))
 			{
-				var token = Interlocked.Increment(ref InvokingCount);
-				WaitingList[token] = waitHandle;
+				Interlocked.Increment(ref InvokingCount);
+				var token = Interlocked.Increment(ref TokenSeed);
+				lock (WaitingList)
+					WaitingList[token] = waitHandle;
 				try
 				{
 					var args = new RemotingArguments(token, new RemotingCertificate(_shortAddress, _Info.Username, _Info.Password, _Info.ChannelType.FullName));
 					SendServer(args);
 					waitHandle.WaitOne();
-					var result = ResultList[token];
+					RemotingResult result;
+					lock (WaitingList)
+						result = ResultList[token];
 					var ex = result.Exception;
 					if (ex == null)
 						_syncInfos = RemotingShare.Formatter.FastReadBytes<List<MethodSyncInfo>>(result.Value as Byte[]);
@@ -379,8 +387,11 @@ namespace Garberex.DataComm.Remoting.Client
 				}
 				finally
 				{
-					WaitingList.Remove(token);
-					ResultList.Remove(token);
+					lock (WaitingList)
+					{
+						WaitingList.Remove(token);
+						ResultList.Remove(token);
+					}
 					Interlocked.Decrement(ref InvokingCount);
 					if (_SyncInvokMethod)
 						Monitor.Exit(InvokingSyncObject);
@@ -396,8 +407,10 @@ namespace Garberex.DataComm.Remoting.Client
 				Monitor.Enter(InvokingSyncObject);
 			using (var waitHandle = new AutoResetEvent(false))
 			{
-				var token = Interlocked.Increment(ref InvokingCount);
-				WaitingList[token] = waitHandle;
+				Interlocked.Increment(ref InvokingCount);
+				var token = Interlocked.Increment(ref TokenSeed);
+				lock (WaitingList)
+					WaitingList[token] = waitHandle;
 				bool isTerminate = false;
 				try
 				{
@@ -412,7 +425,9 @@ namespace Garberex.DataComm.Remoting.Client
 						var args = new RemotingArguments(token, index, parameters);
 						SendServer(args);
 						waitHandle.WaitOne();
-						var result = ResultList[token];
+						RemotingResult result;
+						lock (WaitingList)
+							result = ResultList[token];
 						var ex = result.Exception;
 						if (ex != null)
 						{
@@ -428,8 +443,11 @@ namespace Garberex.DataComm.Remoting.Client
 				}
 				finally
 				{
-					WaitingList.Remove(token);
-					ResultList.Remove(token);
+					lock (WaitingList)
+					{
+						WaitingList.Remove(token);
+						ResultList.Remove(token);
+					}
 					Interlocked.Decrement(ref InvokingCount);
 					if (_SyncInvokMethod)
 						Monitor.Exit(InvokingSyncObject);
