@@ -111,9 +111,9 @@ namespace Garberex.DataComm.Net
         public Socket CreateSocket()
         {
             Socket server;
-            // IPv6 is chosen only when the flag is set, the OS supports it and the endpoint is
-            // IPv6; otherwise the socket is IPv4.
-            AddressFamily mode = IsSupportsIPv6 && Socket.OSSupportsIPv6 && _EndPoint.AddressFamily == AddressFamily.InterNetworkV6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
+            // IPv6 is chosen when the OS supports it and the endpoint is IPv6; otherwise the
+            // socket is IPv4.
+            AddressFamily mode = Socket.OSSupportsIPv6 && _EndPoint.AddressFamily == AddressFamily.InterNetworkV6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
 
             if (_ProtocolMode == ProtocolMode.Tcp)
             {
@@ -124,8 +124,8 @@ namespace Garberex.DataComm.Net
                 server = new Socket(mode, SocketType.Dgram, ProtocolType.Udp);
             }
 
-            // A value of zero skips keep-alive setup, leaving the OS default.
-            if (_KeepAliveSeconds != 0)
+            // A value of zero, or a UDP socket, skips keep-alive setup, leaving the OS default.
+            if (_KeepAliveSeconds != 0 && _ProtocolMode == ProtocolMode.Tcp)
             {
                 SetKeepAlive(server);
             }

@@ -57,7 +57,7 @@ namespace Garberex.DataComm.Net
         #region Method
 
         public SocketServer(ProtocolMode mode, string ip, int port) : this(new SocketInfo(mode, ip, port)) { }
-        public SocketServer(ProtocolMode mode, int port) : this(new SocketInfo(mode, port)) { }
+        public SocketServer(ProtocolMode mode, int port) : this(new SocketInfo(mode, new System.Net.IPEndPoint(System.Net.IPAddress.Any, port))) { }
         /// <summary>
         /// 构造
         /// </summary>
