@@ -191,10 +191,13 @@ namespace Garberex.DataComm.Remoting.Server
         {
             get { 
                 // While closed, callers get an empty list instead of null. While open, they get
-                // the dictionary's live value collection, not a copy.
+                // a copy of the dictionary's values taken under the lock.
                 if(_Contexts == null || !_IsOpen)
                     return new List<RemotingContext>(0);
-                return _Contexts.Values;
+                lock (ContextsSyncObject)
+                {
+                    return new List<RemotingContext>(_Contexts.Values);
+                }
             }
         }
 
