@@ -257,7 +257,7 @@ namespace Garberex.AOP
             string name = type.AssemblyQualifiedName;
 
             // The outer lock guards the dictionary. The inner lock guards the list, which
-            // EnterInvoke and LeaveInvoke hold while iterating.
+            // EnterInvoke and LeaveInvoke hold while copying it.
             lock (RegisteredHandlers)
             {
                 if (!RegisteredHandlers.TryGetValue(name, out handlers))
@@ -336,8 +336,8 @@ namespace Garberex.AOP
             EnterInvokeMessage m;
             List<IAOPHandler> handlers;
 
-            // Only the lookup runs under the dictionary lock; handlers are invoked under the list
-            // lock alone.
+            // Only the lookup runs under the dictionary lock; handlers are invoked on a copy of
+            // the list taken under the list lock, with no lock held.
             lock (RegisteredHandlers)
             {
                 if (!RegisteredHandlers.TryGetValue(typeName, out handlers))
@@ -348,18 +348,21 @@ namespace Garberex.AOP
                 }
             }
 
+            IAOPHandler[] snapshot;
             lock (handlers)
             {
-                // One message is shared by all handlers in registration order, so any handler may
-                // set CallDenied and later handlers see it.
-                m = new EnterInvokeMessage(instance, action, call);
-                foreach (IAOPHandler h in handlers)
-                {
-                    h.EnterInvoke(m);
-                }
-                // The result is true unless some handler left CallDenied set.
-                return !m.CallDenied;
+                snapshot = handlers.ToArray();
             }
+
+            // One message is shared by all handlers in registration order, so any handler may
+            // set CallDenied and later handlers see it.
+            m = new EnterInvokeMessage(instance, action, call);
+            foreach (IAOPHandler h in snapshot)
+            {
+                h.EnterInvoke(m);
+            }
+            // The result is true unless some handler left CallDenied set.
+            return !m.CallDenied;
         }
 
         /// <summary>
@@ -383,14 +386,17 @@ namespace Garberex.AOP
                 }
             }
 
+            IAOPHandler[] snapshot;
             lock (handlers)
             {
-                // All handlers for the type get the same message built from the return message.
-                m = new LeaveInvokeMessage(instance, action, call, @return);
-                foreach (IAOPHandler h in handlers)
-                {
-                    h.LeaveInvoke(m);
-                }
+                snapshot = handlers.ToArray();
+            }
+
+            // All handlers for the type get the same message built from the return message.
+            m = new LeaveInvokeMessage(instance, action, call, @return);
+            foreach (IAOPHandler h in snapshot)
+            {
+                h.LeaveInvoke(m);
             }
         }
     }
