@@ -257,7 +257,7 @@ namespace Garberex.DataComm.vRemoting.Client {
                 mIL.Emit(OpCodes.Dup);
                 mIL.Emit(OpCodes.Ldc_I4, index);
                 // Argument 0 is this, so parameter i is loaded as ldarg i+1.
-                mIL.Emit(OpCodes.Ldarg, index + 1);
+                mIL.Emit(OpCodes.Ldarg, (short)(index + 1));
                 if (parameterTypes[index].IsByRef) {
                     if (type.IsValueType) {
                         LoadIndexByType(mIL, type);
@@ -271,12 +271,12 @@ namespace Garberex.DataComm.vRemoting.Client {
                 mIL.Emit(OpCodes.Stelem_Ref);
             }
             mIL.Emit(OpCodes.Call, invokeMethod);
-            mIL.Emit(OpCodes.Stloc, valuePack.LocalIndex);
+            mIL.Emit(OpCodes.Stloc, valuePack);
             for (int index = 0; index < argsCount; index++) {
                 if (parameterTypes[index].IsByRef) {
                     Type type = parameterTypes[index].GetElementType();
-                    mIL.Emit(OpCodes.Ldarg, index + 1);
-                    mIL.Emit(OpCodes.Ldloc, valuePack.LocalIndex);
+                    mIL.Emit(OpCodes.Ldarg, (short)(index + 1));
+                    mIL.Emit(OpCodes.Ldloc, valuePack);
                     // Result slots are shifted by one because slot 0 carries the return value.
                     mIL.Emit(OpCodes.Ldc_I4, index + 1);
                     mIL.Emit(OpCodes.Ldelem_Ref);
@@ -294,7 +294,7 @@ namespace Garberex.DataComm.vRemoting.Client {
                 }
             }
             if (returnType != Types.Void) {
-                mIL.Emit(OpCodes.Ldloc, valuePack.LocalIndex);
+                mIL.Emit(OpCodes.Ldloc, valuePack);
                 mIL.Emit(OpCodes.Ldc_I4, 0);
                 mIL.Emit(OpCodes.Ldelem_Ref);
                 if (returnType.IsValueType) {
