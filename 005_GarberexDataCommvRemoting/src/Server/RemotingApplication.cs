@@ -81,17 +81,17 @@ namespace Garberex.DataComm.vRemoting.Server
                 IEnumerable<IGrouping<int, Settings.HostSetting>> iterator_Host2 = host1.GroupBy(host => host.Port);
                 foreach (IGrouping<int, Settings.HostSetting> host2 in iterator_Host2)
                 {
+                    Dictionary<string, Settings.ServiceSetting> contractInfos = new Dictionary<string, Settings.ServiceSetting>();
                     foreach (Settings.HostSetting Host in host2)
                     {
-                        Dictionary<string, Settings.ServiceSetting> contractInfos = new Dictionary<string, Settings.ServiceSetting>(Host.Count);
                         //一个IP下面所有的服务
                         foreach (Settings.ServiceSetting item in Host)
                         {
                             contractInfos.Add(item.FullName, item);
                         }
-                        _IServer server = new TcpServer(host1.Key, host2.Key, contractInfos);
-                        _Servers.Add(server);
                     }
+                    _IServer server = new TcpServer(host1.Key, host2.Key, contractInfos);
+                    _Servers.Add(server);
                 }
             }
             _Setting = applicationSetting;
