@@ -157,9 +157,11 @@ namespace Garberex.DataComm.vRemoting.Server.Settings {
             Type contractType = typeof(TContract);
             if (!contractType.IsInterface)
                 throw new ArgumentException(string.Concat("添加的服务“", serviceName, "”契约不是一个接口类型“", contractType.FullName, "”。"));
-            // The returned setting is linked to this host but not inserted into _Services, so the
-            // duplicate check above does not see it.
-            return new ServiceSetting { _Host = this, Instance = serviceInstance, Type = typeof(TService), Contract = contractType, InstanceMode = InstanceRegisterMode.Custom, ReturnsError = returnsError };
+            // The returned setting is linked to this host and inserted into _Services under the
+            // given name, so the duplicate check above sees it.
+            ServiceSetting srv = new ServiceSetting { _Host = this, Name = serviceName, Instance = serviceInstance, Type = typeof(TService), Contract = contractType, InstanceMode = InstanceRegisterMode.Custom, ReturnsError = returnsError };
+            _Services.Add(serviceName, srv);
+            return srv;
         }
         /// <summary>
         /// 添加远程服务。
@@ -228,9 +230,11 @@ namespace Garberex.DataComm.vRemoting.Server.Settings {
                 throw new ArgumentException("添加的服务名称不能为空！");
             if (_Services.ContainsKey(serviceName))
                 throw new ArgumentException(string.Concat("添加的服务名称“", serviceName, "”已存在。"));
-            // Also not inserted into _Services; a second call with the same name passes the
+            // Also inserted into _Services; a second call with the same name fails the
             // duplicate check.
-            return new ServiceSetting { _Host = this, Type = serviceType, Contract = contractType, InstanceMode = instanceMode, ReturnsError = returnsError };
+            ServiceSetting srv = new ServiceSetting { _Host = this, Name = serviceName, Type = serviceType, Contract = contractType, InstanceMode = instanceMode, ReturnsError = returnsError };
+            _Services.Add(serviceName, srv);
+            return srv;
         }
         #endregion
 
