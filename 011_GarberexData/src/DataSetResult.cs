@@ -29,15 +29,16 @@ namespace Garberex.Data
         /// <returns>更新完成的行数。</returns>
         protected override int UpdateValue(DbDataAdapter dataAdapter)
         {
-            // GetChanges returns null when nothing changed, so the result stays 0. Only changed
-            // rows go to the adapter; AcceptChanges then marks the whole set unchanged so those
-            // rows are not sent again.
+            // GetChanges returns null when nothing changed, so the result stays 0. The adapter sends
+            // only changed rows and keeps failed rows pending; AcceptChanges runs only when no row
+            // has errors, so the sent rows are not sent again.
             var changes = this._Value.GetChanges();
             var result = 0;
             if (changes != null)
             {
-                result = dataAdapter.Update(changes);
-                this._Value.AcceptChanges();
+                result = dataAdapter.Update(this._Value);
+                if (!this._Value.HasErrors)
+                    this._Value.AcceptChanges();
             }
             return result;
         }
