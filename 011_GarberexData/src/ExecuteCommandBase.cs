@@ -60,6 +60,8 @@ namespace Garberex.Data
 
         ~ExecuteCommandBase()
         {
+            // The collection may be shared with another live command, so it is not cleared here.
+            this._Parameters = null;
             this.Dispose();
         }
 
