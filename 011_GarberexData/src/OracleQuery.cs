@@ -11,8 +11,17 @@ namespace Garberex.Data
         /// <summary>
         /// Server orcl, user u and password p give data source=orcl;user=u;password=p.
         /// </summary>
-        public OracleQuery(string server, string user, string pwd) : this("data source=" + server + ";user=" + user + ";password=" + pwd)
+        public OracleQuery(string server, string user, string pwd) : this(BuildConnectionString(server, user, pwd))
         {
+        }
+
+        private static string BuildConnectionString(string server, string user, string pwd)
+        {
+            System.Data.Common.DbConnectionStringBuilder builder = new System.Data.Common.DbConnectionStringBuilder();
+            builder["data source"] = server;
+            builder["user"] = user;
+            builder["password"] = pwd;
+            return builder.ConnectionString;
         }
 
         public override System.Data.Common.DbCommandBuilder CreateCommandBuilder()
