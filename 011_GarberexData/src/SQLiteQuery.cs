@@ -28,7 +28,7 @@ namespace Garberex.Data
         }
         /// <summary>
         /// ChangePassword needs an opened connection, which is built from ConnectionString and so
-        /// still carries the current password. ConnectionString is not changed here.
+        /// still carries the current password. On success ConnectionString is updated to the new password.
         /// </summary>
         public Result ChangePassword(string newPassword)
         {
@@ -40,6 +40,7 @@ namespace Garberex.Data
                     connection.Open();
                     connection.ChangePassword(newPassword);
                 }
+                this.UseConnectionPassword(newPassword);
                 return Result.Successfully;
             }
             catch (Exception ex)
@@ -80,6 +81,7 @@ namespace Garberex.Data
                     connection.Open();
                     connection.SetPassword(password);
                 }
+                this.UseConnectionPassword(password);
                 return Result.Successfully;
             }
             catch (Exception ex)
@@ -90,6 +92,20 @@ namespace Garberex.Data
             {
                 connection.TryClose();
             }
+        }
+
+        private void UseConnectionPassword(string password)
+        {
+            var builder = new SQLiteConnectionStringBuilder(this.ConnectionString);
+            if (String.IsNullOrEmpty(password))
+            {
+                builder.Remove("Password");
+            }
+            else
+            {
+                builder.Password = password;
+            }
+            base.Initialization(QueryEngineProvider.SQLite, builder.ConnectionString);
         }
 
         /// <summary>
