@@ -36,7 +36,7 @@ namespace Garberex.Data
             int @result = 0;
             if (value != null)
             {
-                @result = dataAdapter.Update(value);
+                @result = dataAdapter.Update(_Value);
                 // Marks rows unchanged so the next update does not resend them; skipped if Update
                 // throws, so the changes stay pending.
                 _Value.AcceptChanges();
