@@ -135,6 +135,11 @@ namespace Garberex.Data.XSql
             // analyzed during this call are added to it.
             _XSqls = new XSqlCollection(11);
 
+            LoadDocument(filename);
+        }
+
+        private void LoadDocument(string filename)
+        {
             XmlDocument document = new XmlDocument();
             document.Load(filename);
 
@@ -181,7 +186,7 @@ namespace Garberex.Data.XSql
                         // A relative path is resolved against the process's current directory.
                         if (!File.Exists(path)) throw new FileNotFoundException(xmlNode.InnerXml, path);
 
-                        Load(path);
+                        LoadDocument(path);
                         return null;
                     }
                     else
