@@ -51,14 +51,17 @@ namespace Garberex.Data.XSql
 			{
 				args.Result = parameters.GetValue(name);
 			};
-			_compiledExpression.EvaluateParameter += handler;
-			try
+			lock (_compiledExpression)
 			{
-				return Convert.ToString(_compiledExpression.Evaluate());
-			}
-			finally
-			{
-				_compiledExpression.EvaluateParameter -= handler;
+				_compiledExpression.EvaluateParameter += handler;
+				try
+				{
+					return Convert.ToString(_compiledExpression.Evaluate());
+				}
+				finally
+				{
+					_compiledExpression.EvaluateParameter -= handler;
+				}
 			}
 		}
 
