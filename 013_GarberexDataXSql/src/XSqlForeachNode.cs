@@ -49,7 +49,7 @@ namespace Garberex.Data.XSql
 			if (parameter != null)
 			{
 				var value = parameter.Value;
-				collection = value as IEnumerable;
+				collection = value is String ? null : value as IEnumerable;
 				if (collection == null && value is String)
 				{
 					string values = Convert.ToString(value);
