@@ -77,6 +77,8 @@ namespace Garberex.Data.XSql
 
         public virtual bool CompileTest(XSqlParameterCollection parameters)
         {
+            lock (this)
+            {
             CreateExpression(parameters);
 
             EvaluateParameterHandler handler = delegate(string name, ParameterArgs args)
@@ -92,6 +94,7 @@ namespace Garberex.Data.XSql
             finally
             {
                 TestExpression.EvaluateParameter -= handler;
+            }
             }
         }
 
