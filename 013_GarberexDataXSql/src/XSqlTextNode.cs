@@ -115,22 +115,25 @@ namespace Garberex.Data.XSql
                     }
                 }
             }
-            else
+            lock (this)
             {
-                lock (this)
+                if (!cache)
                 {
+                    if (_bindList != null)
+                        _bindList.Clear();
+                    _nonBindList = null;
                     _compiledText = CompileText(parameters);
                 }
+                ConvertBindValues(parameters);
+                if (_nonBindList == null)
+                    return _compiledText;
+                object[] values = new object[_nonBindList.Count];
+                for (int i = 0; i < _nonBindList.Count; i++)
+                {
+                    values[i] = parameters.GetValue(_nonBindList[i]);
+                }
+                return string.Format(_compiledText, values);
             }
-            ConvertBindValues(parameters);
-            if (_nonBindList == null)
-                return _compiledText;
-            object[] values = new object[_nonBindList.Count];
-            for (int i = 0; i < _nonBindList.Count; i++)
-            {
-                values[i] = parameters.GetValue(_nonBindList[i]);
-            }
-            return string.Format(_compiledText, values);
         }
 
         public override string Compile(XSqlParameterCollection parameters)
