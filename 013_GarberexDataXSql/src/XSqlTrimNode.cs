@@ -41,6 +41,7 @@ namespace Garberex.Data.XSql
         /// <param name="node">指定Xml节点。</param>
         protected override void Load(XmlNode node)
         {
+            base.Load(node);
             _Prefix = TryGetAttribute(node, XSqlAttributes.Prefix);
         }
 
