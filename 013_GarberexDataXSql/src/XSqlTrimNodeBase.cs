@@ -52,6 +52,8 @@ namespace Garberex.Data.XSql
             {
                 length += w.Length;
                 index -= length;
+                if (index < 0)
+                    index = 0;
                 return true;
             }
             return false;
@@ -68,7 +70,6 @@ namespace Garberex.Data.XSql
                 {
                     if (word.Count == 0)
                         continue;
-                    index--;
                     break;
                 }
                 word.Push(current);
@@ -83,7 +84,7 @@ namespace Garberex.Data.XSql
             if (Equals(trims, w))
             {
                 length += w.Length;
-                index += length;
+                index++;
                 return true;
             }
             return false;
