@@ -53,13 +53,13 @@ namespace Garberex.Data.XSql
                 {
                     this._Name = this._Name.Substring(2);
                     // With a type, the closing brace ends the last part; RemoveEnd is applied to
-                    // the type part.
-                    this._Type = values[1].Trim().RemoveEnd();
+                    // the last part.
+                    this._Type = values.Length > 2 ? values[1].Trim() : values[1].Trim().RemoveEnd();
                     if (values.Length > 2)
                     {
                         // Size must be an integer; a non-number throws FormatException from
                         // int.Parse.
-                        this._Size = int.Parse(values[2].Trim());
+                        this._Size = int.Parse(values[2].Trim().RemoveEnd());
                     }
                 }
             }
