@@ -84,7 +84,7 @@ namespace Garberex.Data.XSql
 				{
 					if (chars.Count != 0)
 					{
-						index -= 1;
+						length += 1;
 						break;
 					}
 				}
@@ -93,7 +93,6 @@ namespace Garberex.Data.XSql
 					chars.Push(ch);
 					if (!Char.IsLetterOrDigit(ch))
 					{
-						index -= chars.Count;
 						break;
 					}
 				}
@@ -103,9 +102,8 @@ namespace Garberex.Data.XSql
 			if (Equals(trims, trimsource))
 			{
 				length += trimsource.Length;
-				index += length;
-				if (index > source.Length - 1)
-					index = source.Length - 1;
+				if (index < 0)
+					index = 0;
 				return true;
 			}
 			return false;
