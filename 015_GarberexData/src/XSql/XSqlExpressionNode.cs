@@ -59,16 +59,19 @@ namespace Garberex.Data.XSql
             // the caller's own collection.
             Garberex.Expressions.EvaluateParameterHandler handler = (n, a) => a.Result = parameters.GetValue(n);
 
-            _compiledExpression.EvaluateParameter += handler;
-            try
+            lock (_compiledExpression)
             {
-                return _compiledExpression.Evaluate();
-            }
-            finally
-            {
-                // Detached in finally so one call's handler never answers lookups for a later
-                // call.
-                _compiledExpression.EvaluateParameter -= handler;
+                _compiledExpression.EvaluateParameter += handler;
+                try
+                {
+                    return _compiledExpression.Evaluate();
+                }
+                finally
+                {
+                    // Detached in finally so one call's handler never answers lookups for a later
+                    // call.
+                    _compiledExpression.EvaluateParameter -= handler;
+                }
             }
         }
 
