@@ -33,7 +33,7 @@ namespace Garberex.Data.XSql
             }
         }
 
-        private Dictionary<int, ExecuteCommand> Cacher;
+        private Dictionary<int, ExecuteCommand> Cacher = new Dictionary<int, ExecuteCommand>();
         private ExecuteCommand CacheCommand;
 
         private static readonly System.Text.RegularExpressions.Regex TrimRegex = new System.Text.RegularExpressions.Regex(@"^[\s \r\n\t]*\n", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.Compiled);
@@ -77,7 +77,7 @@ namespace Garberex.Data.XSql
             {
                 case "values": _CacheMode = XSqlCacheMode.Values; break;
                 case "names": _CacheMode = XSqlCacheMode.Names; break;
-                // Forever and none return early, so no per-key cache dictionary is created; the
+                // Forever and none return early, so no new per-key cache dictionary is created; the
                 // command cache is only used for values and names.
                 case "forever": _CacheMode = XSqlCacheMode.Forever; return;
                 case "none": _CacheMode = XSqlCacheMode.None; return;
