@@ -79,22 +79,25 @@ namespace Garberex.Data.XSql
 
         public virtual bool CompileTest(XSqlParameterCollection parameters)
         {
-            CreateExpression(parameters);
+            var expr = CreateExpression(parameters);
             
             Garberex.Expressions.EvaluateParameterHandler handler = (n, a) => a.Result = parameters.GetValue(n);
 
-            TestExpression.EvaluateParameter += handler;
+            lock (expr)
+            {
+                expr.EvaluateParameter += handler;
 
-            try
-            {
-                object result = TestExpression.Evaluate();
-                // Only a boxed true counts; any other result, including null or non-bool values,
-                // is false.
-                return Equals(result, true);
-            }
-            finally
-            {
-                TestExpression.EvaluateParameter -= handler;
+                try
+                {
+                    object result = expr.Evaluate();
+                    // Only a boxed true counts; any other result, including null or non-bool values,
+                    // is false.
+                    return Equals(result, true);
+                }
+                finally
+                {
+                    expr.EvaluateParameter -= handler;
+                }
             }
         }
     }
