@@ -25,7 +25,11 @@ namespace Garberex.Data.XSql {
             }
             set {
                 _Text = value;
-                _textMatches = null;
+                _textMatches = BindRegex.Matches(_Text ?? string.Empty);
+                _compiledText = null;
+                _nonBindList = null;
+                _onceCompiled = _textMatches.Count == 0;
+                _bindList = _onceCompiled ? null : new List<XSqlBindItem>(_textMatches.Count);
             }
         }
 
@@ -111,6 +115,8 @@ namespace Garberex.Data.XSql {
             }
             if (!compiled) {
                 lock (this) { 
+                    _bindList.Clear();
+                    _nonBindList = null;
                     _compiledText = CompileText(parameters);
                 }
             }
