@@ -132,14 +132,12 @@ namespace Garberex.DataComm
         protected internal virtual void OnSwitchState(CommunicationState state, Exception exception)
         {
             Interlocked.Exchange(ref _State, (long)state);
-            // Close on failure runs only when a StateChanged handler is attached. With none, State
-            // stays Failed and IsRunning stays 1.
+            // 当通信变成失败后，必须关闭通信，然后再通知。
+            if (state == CommunicationState.Failed) Close();
             if (StateChanged != null)
             {
-                // 当通信变成失败后，必须关闭通信，然后再通知。
                 if (state == CommunicationState.Failed)
                 {
-                    Close();
                     // If the communication was running, handlers have already received Closing and
                     // Closed before this Failed notice, and State reads Closed.
                     StateChanged(this, new CommunicationFailedStateEventArgs(exception));

@@ -166,6 +166,9 @@ namespace Garberex.DataComm.Remoting.Client
 
                 throw e;
             }
+            // A failed connect has already closed the inner client and reported Failed.
+            if(!_innerClient.IsRunning)
+                throw new TerminateException("连接已关闭。");
         }
 
         private void _innerClient_AsyncReceive(object sender, AsyncSocketReceiveEventArgs e)
