@@ -357,9 +357,8 @@ namespace Garberex.DataComm.Net.Async
                 if (!willRaiseEvent)
                 {
                     // A false return from ReceiveAsync means it completed at once and no Completed
-                    // event fires, so the data is handled here. Each such completion adds a stack
-                    // frame.
-                    ProcessReceive(e);
+                    // event fires, so the data is handled on a pool thread to keep the stack flat.
+                    ThreadPool.QueueUserWorkItem(state => ProcessReceive(e));
                 }
             }
             else
