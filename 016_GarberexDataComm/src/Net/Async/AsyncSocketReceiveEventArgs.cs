@@ -31,7 +31,7 @@ public class AsyncSocketReceiveEventArgs : AsyncSocketEventArgs
 
     internal void SetBuffer(ReceiveMode mode, byte[] buffer, int offset, int count)
     {
-        SetBuffer(mode, count, count, buffer, 0, count);
+        SetBuffer(mode, count, count, buffer, offset, count);
     }
     internal void SetBuffer(ReceiveMode mode, int totalLength, int readLength, byte[] buffer, int offset, int count)
     {
