@@ -155,7 +155,7 @@ namespace Garberex.DataComm.Net.Async
             this._MaxReceiveBufferSize = maxReceiveBufferSize;
             this._MaxReceiveBufferSize2 = maxReceiveBufferSize + 5;
             this._MaxConnectionCount = maxConnectionCount;
-            this._ConnectionSemaphore = new Semaphore(maxConnectionCount, maxConnectionCount, this.Name + ".ConnectionSemaphore");
+            this._ConnectionSemaphore = new Semaphore(maxConnectionCount, maxConnectionCount);
             this._BufferManager = new GlobalBufferManager(this._MaxReceiveBufferSize2 * maxConnectionCount * 2,
                 this._MaxReceiveBufferSize2);
             this._ClientAsyncEventArgsPool = new SocketAsyncEventArgsPool(this, maxConnectionCount,
@@ -301,6 +301,7 @@ namespace Garberex.DataComm.Net.Async
             if (e.SocketError != SocketError.Success)
             {
                 RaiseSocketFaild(e, SocketOperation.Accept, e.SocketError);
+                StartAccept();
                 return;
             }
             clientSocket.ReceiveBufferSize = _MaxReceiveBufferSize2;
@@ -308,6 +309,7 @@ namespace Garberex.DataComm.Net.Async
             var saea = e as SocketAsyncEventArgsServer;
             saea.SendAsyncEventArgs.AcceptSocket = clientSocket;
             if (!_BufferManager.SetBuffer(e)) throw new Exception("全局缓冲区空间不足。");
+            RaiseConnected(e);
             bool willRaiseEvent = false;
             try
             {
@@ -316,10 +318,10 @@ namespace Garberex.DataComm.Net.Async
             catch (Exception ex)
             {
                 RaiseSocketFaild(e, SocketOperation.Receive, ex);
+                StartAccept();
                 return;
             }
             if (!willRaiseEvent) ProcessReceive(e);
-            RaiseConnected(e);
             StartAccept();
         }
 
