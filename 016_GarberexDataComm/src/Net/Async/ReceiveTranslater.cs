@@ -181,11 +181,13 @@ internal class ReceiveTranslater
         if (LastMessageLength == 0)
         {
             if (count == 0) return true;
-            if (count < maxHeadLength)//接收到的长度还不够一个头
+            if (LastReadLength + count < maxHeadLength)//接收到的长度还不够一个头
             {
-                Buffer = new byte[count];
-                Array.Copy(buffer, offset, Buffer, 0, count);
-                LastReadLength = count;
+                newBuffer = new byte[LastReadLength + count];
+                if (LastReadLength > 0) Array.Copy(Buffer, 0, newBuffer, 0, LastReadLength);
+                Array.Copy(buffer, offset, newBuffer, LastReadLength, count);
+                Buffer = newBuffer;
+                LastReadLength += count;
                 return true;
             }
 
