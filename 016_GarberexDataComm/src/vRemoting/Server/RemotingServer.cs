@@ -67,6 +67,10 @@ namespace Garberex.DataComm.vRemoting.Server
             lock (this.ClientSyncObject)
             {
                 this._Clients.TryGetValue(e.AsyncEventArgs.AcceptSocket, out context);
+                if (context == null)
+                {
+                    this._Clients.Remove(e.AsyncEventArgs.AcceptSocket);
+                }
             }
             // The context is null when the handshake never succeeded; ClientQuitted handles null,
             // because "as" and "using" both accept it.
@@ -109,7 +113,7 @@ namespace Garberex.DataComm.vRemoting.Server
             context._Certificate = args.Arguments.Certificate;
             long token = args.Arguments.Token;
             ServiceSetting setting = null;
-            if (this._ServiceSettings.TryGetValue(args.Arguments.Certificate.Address, out setting))
+            if ((context._Certificate != null) && this._ServiceSettings.TryGetValue(args.Arguments.Certificate.Address, out setting))
             {
                 if (context._Certificate.ContractName == setting.Contract.FullName)
                 {
@@ -119,6 +123,7 @@ namespace Garberex.DataComm.vRemoting.Server
                     if (context.IsValidUser)
                     {
                         context._ServiceSetting = setting;
+                        args.EventArgs.Tag = context;
                         this.SendClient(args.Client, new RemotingResult(token, (object)setting.MethodSyncInfosBytes));
                         return context;
                     }
@@ -274,7 +279,15 @@ namespace Garberex.DataComm.vRemoting.Server
         {
             lock (this.ClientSyncObject)
             {
-                return this._Clients.Values;
+                List<RemotingContext> list = new List<RemotingContext>(this._Clients.Count);
+                foreach (RemotingContext client in this._Clients.Values)
+                {
+                    if (client != null)
+                    {
+                        list.Add(client);
+                    }
+                }
+                return list;
             }
         }
 
@@ -303,9 +316,14 @@ namespace Garberex.DataComm.vRemoting.Server
             if (this._innerServer.IsRunning)
             {
                 this._innerServer.Close();
-                foreach (KeyValuePair<Socket, RemotingContext> pair in this._Clients)
+                List<Socket> sockets;
+                lock (this.ClientSyncObject)
                 {
-                    pair.Key.Close();
+                    sockets = new List<Socket>(this._Clients.Keys);
+                }
+                foreach (Socket socket in sockets)
+                {
+                    socket.Close();
                 }
                 foreach (ServiceSetting setting in this._ServiceSettings.Values)
                 {
