@@ -145,12 +145,15 @@ namespace Garberex.DataComm.SMS
 			// Any return value other than 1 counts as a failed connection.
 			if (SMSCom.Sms_Connection(SMSCopyRight, _Port, _BaudRate, out _MobileType, out cp) != 1)
 				throw ConnectionFaildException;
+			if (_AutoReceiveEnabled)
+				ReceiveTimer.Start();
 		}
 
 		protected override void OnClose()
 		{
 			try
 			{
+				ReceiveTimer.Stop();
 				SMSCom.Sms_Disconnection();
 			}
 			catch (Exception)
@@ -227,7 +230,15 @@ namespace Garberex.DataComm.SMS
 			// Stopping first keeps a slow device read from overlapping the next Elapsed event on
 			// another thread pool thread.
 			ReceiveTimer.Stop();
-			StringResult smsResult = SMSReceive(_AutoReceiveType);
+			StringResult smsResult;
+			try
+			{
+				smsResult = SMSReceive(_AutoReceiveType);
+			}
+			catch (Exception ex)
+			{
+				smsResult = ex;
+			}
 
 			AutoReceiveEventHandler receiveHandler = AutoReceive;
 			if (receiveHandler != null)
@@ -241,6 +252,8 @@ namespace Garberex.DataComm.SMS
 			}
 			else
 			{
+				// A tick that reopened the connection has restarted the timer in OnOpen.
+				ReceiveTimer.Stop();
 				EventHandler stopHandler = StopAutoReceive;
 				if (stopHandler != null)
 					stopHandler(this, EventArgs.Empty);
