@@ -272,9 +272,9 @@ namespace Garberex.DataComm.Net.Async
                 if (!willRaiseEvent)
                 {
                     // ReceiveAsync returned false, so it completed synchronously and will not
-                    // raise Completed. It must be processed here. Each synchronous completion adds
-                    // one stack frame.
-                    ProcessReceive(e);
+                    // raise Completed. It is queued to the thread pool so that consecutive
+                    // synchronous completions do not deepen the stack.
+                    System.Threading.ThreadPool.QueueUserWorkItem(state => ProcessReceive(e));
                 }
             }
             else
@@ -353,6 +353,7 @@ namespace Garberex.DataComm.Net.Async
             if (!IsRunning)
             {
                 // 已停止运行。
+                ReleaseSend(e);
                 return;
             }
 
@@ -361,12 +362,14 @@ namespace Garberex.DataComm.Net.Async
             int bytesTransferred = e.BytesTransferred;
             if (bytesTransferred == 0)
             {
+                ReleaseSend(e);
                 RaiseSocketFaild(e, SocketOperation.Send, SocketError.ConnectionRefused);
             }
             else
             {
                 if (e.SocketError != SocketError.Success)
                 {
+                    ReleaseSend(e);
                     RaiseSocketFaild(e, SocketOperation.Send, e.SocketError);
                 }
                 else
@@ -393,6 +396,13 @@ namespace Garberex.DataComm.Net.Async
             // Detaches the send buffer and signals the args. This releases the next SendTo, which
             // blocks in WaitOne until the previous send finishes.
             eClient.SetBuffer(null, 0, 0);
+            eClient.Set();
+        }
+
+        private static void ReleaseSend(SocketAsyncEventArgs e)
+        {
+            var eClient = e as SocketAsyncEventArgsClient;
+            eClient.IsBusy = false;
             eClient.Set();
         }
 
@@ -437,6 +447,7 @@ namespace Garberex.DataComm.Net.Async
             if (!remote.Connected || !IsRunning)
             {
                 // 如果断开连接则处理
+                ReleaseSend(e);
                 RaiseSocketFaild(e, SocketOperation.Send, RemoteSocketCloseException);
                 System.Threading.Interlocked.Decrement(ref SendCount);
                 return;
@@ -492,6 +503,7 @@ namespace Garberex.DataComm.Net.Async
             }
             catch (Exception ex)
             {
+                ReleaseSend(e);
                 RaiseSocketFaild(e, SocketOperation.Send, ex);
                 // 修正异常的发送个数。
                 System.Threading.Interlocked.Decrement(ref SendCount);
