@@ -228,6 +228,7 @@ namespace Garberex.DataComm.Net.Async
                 // 连接完成且无超时，判断是否出错
                 if (connectEx != null)
                 {
+                    _Server.Close();
                     throw connectEx;
                 }
             }
@@ -235,6 +236,7 @@ namespace Garberex.DataComm.Net.Async
             {
                 // 超时
                 isTimeout = true;
+                _Server.Close();
                 throw new TimeoutException();
             }
         }
