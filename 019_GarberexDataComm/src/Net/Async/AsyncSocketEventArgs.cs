@@ -158,9 +158,9 @@ namespace Garberex.DataComm.Net.Async
         {
             get
             {
-                // This is true when the bytes in this event equal the announced total, as with
+                // This is true when the bytes in this event equal the length read so far, as with
                 // every Full or None event.
-                return _TotalLength == _Count;
+                return _ReadLength == _Count;
             }
         }
         /// <summary>
