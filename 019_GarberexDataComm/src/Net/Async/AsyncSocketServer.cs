@@ -50,7 +50,7 @@ namespace Garberex.DataComm.Net.Async
 		/// <summary>
 		/// 已接受的客户端列表
 		/// </summary>
-		private List<IRemoteClientEventArgs> _AcceptClients;
+		private List<IRemoteClientEventArgs> _AcceptClients = new List<IRemoteClientEventArgs>();
 		public int ConnectedCount
 		{
 			get
@@ -188,6 +188,7 @@ namespace Garberex.DataComm.Net.Async
 			// The list must exist before StartAccept, because accepting locks it. Initial capacity
 			// is a hundredth of the maximum, for example 1024 gives 10.
 			_AcceptClients = new List<IRemoteClientEventArgs>(MaxConnectionCount / 100);
+			_ReadOnlyAcceptClients = null;
 			StartAccept();
 		}
 
@@ -256,7 +257,7 @@ namespace Garberex.DataComm.Net.Async
 			_ServerSocket.Close();
 			// Both fields are recreated by OnOpen, so the server can be opened again.
 			_ServerSocket = null;
-			_AcceptClients = null;
+			_AcceptClients = new List<IRemoteClientEventArgs>();
 		}
 
 		protected SocketAsyncEventArgs CreateSocketAsyncEventArgs()
@@ -296,9 +297,9 @@ namespace Garberex.DataComm.Net.Async
 					SwitchState(ex); return;
 				}
 				// When AcceptAsync returns false, no Completed event is raised, so the result is
-				// handled inline here.
+				// handed to a pool thread here.
 				if (!willRaiseEvent)
-					ProcessAccept(eventArgs);
+					ThreadPool.QueueUserWorkItem(state => ProcessAccept(eventArgs));
 			}
 		}
 
@@ -318,6 +319,7 @@ namespace Garberex.DataComm.Net.Async
 				// This goes through RaiseDisconnected, which returns the args to the pool and
 				// releases the slot taken in StartAccept.
 				RaiseSocketFaild(e, SocketOperation.Accept, e.SocketError);
+				StartAccept();
 				return;
 			}
 
@@ -352,8 +354,8 @@ namespace Garberex.DataComm.Net.Async
 				ProcessReceive(e);
 			}
 
-			// The next accept is posted only after the connect event. Because StartAccept can
-			// complete synchronously and call ProcessAccept again, this path can recurse.
+			// The next accept is posted only after the connect event. A synchronous completion in
+			// StartAccept is handed to a pool thread, so this path does not recurse.
 			RaiseConnected(e);
 			//继续监听新的连接
 			StartAccept();
