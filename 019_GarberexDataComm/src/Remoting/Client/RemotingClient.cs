@@ -21,14 +21,15 @@ namespace Garberex.DataComm.Remoting.Client
         private List<MethodSyncInfo> _syncInfos;
         private static readonly Dictionary<Type, RemotingLoginResultValue> ServicesMethods = new Dictionary<Type, RemotingLoginResultValue>();
         private string _shortAddress;
+        private CommunicationStateEventHandler _stateChanged;
         //-------------------------------------------------------
         /// <summary>
         /// 通信状态发生改变时触发的事件。
         /// </summary>
         event CommunicationStateEventHandler ICommunicationState.StateChanged
         {
-            add { _innerClient.StateChanged += value; }
-            remove { _innerClient.StateChanged -= value; }
+            add { _stateChanged += value; _innerClient.StateChanged += value; }
+            remove { _stateChanged -= value; _innerClient.StateChanged -= value; }
         }
 
         CommunicationState ICommunicationState.State
@@ -142,6 +143,8 @@ namespace Garberex.DataComm.Remoting.Client
             try
             {
                 _innerClient = new AsyncSocketClient(_serverIPEndPoint.ToString(), new SocketInfo(ProtocolMode.Tcp, _serverIPEndPoint));
+                if (_stateChanged != null)
+                    _innerClient.StateChanged += _stateChanged;
                 _innerClient.Open();
                 if (_innerClient.IsRunning)
                 {
@@ -171,8 +174,11 @@ namespace Garberex.DataComm.Remoting.Client
             // waiter makes the indexer throw.
             RemotingResult result = e.GetEntity<RemotingResult>();
             long token = result.Token;
-            ResultList.Add(result.Token, result);
-            WaitingList[token].Set();
+            lock (WaitingList)
+            {
+                ResultList.Add(result.Token, result);
+                WaitingList[token].Set();
+            }
         }
 
         private void CloseConnection()
@@ -199,6 +205,7 @@ namespace Garberex.DataComm.Remoting.Client
         }
 
         long InvokingCount;
+        long _tokenSeed;
         //----------------------------------------------------------------------------------------
         private void SendServer(RemotingArguments args)
         {
@@ -212,10 +219,12 @@ namespace Garberex.DataComm.Remoting.Client
         {
             using (AutoResetEvent waiter = new AutoResetEvent(false))
             {
-                // The token comes from the same counter that tracks in-flight calls, so it also
-                // counts this login as pending until the finally block.
-                long token = Interlocked.Increment(ref InvokingCount);
-                WaitingList[token] = waiter;
+                // The in-flight counter counts this login as pending until the finally block; the
+                // token comes from its own ever-increasing counter.
+                Interlocked.Increment(ref InvokingCount);
+                long token = Interlocked.Increment(ref _tokenSeed);
+                lock (WaitingList)
+                    WaitingList[token] = waiter;
                 try
                 {
                     Type serviceType = _Info.ChannelType;
@@ -243,7 +252,9 @@ namespace Garberex.DataComm.Remoting.Client
                     RemotingArguments args = new RemotingArguments(token, new RemotingCertificate(_shortAddress, _Info.ChannelType.FullName, _Info.Username, _Info.Password, sessionID), serviceVersion);
                     SendServer(args);
                     waiter.WaitOne();
-                    RemotingResult result = ResultList[token];
+                    RemotingResult result;
+                    lock (WaitingList)
+                        result = ResultList[token];
                     Exception ex = result.Exception;
                     if (ex == null)
                     {
@@ -272,8 +283,11 @@ namespace Garberex.DataComm.Remoting.Client
                 {
                     // Waiter, result and count are always cleaned up, even when the login fails or
                     // the wait is abandoned by an exception.
-                    WaitingList.Remove(token);
-                    ResultList.Remove(token);
+                    lock (WaitingList)
+                    {
+                        WaitingList.Remove(token);
+                        ResultList.Remove(token);
+                    }
                     Interlocked.Decrement(ref InvokingCount);
                 }
             }
@@ -294,8 +308,10 @@ namespace Garberex.DataComm.Remoting.Client
 
             using (AutoResetEvent waiter = new AutoResetEvent(false))
             {
-                long token = Interlocked.Increment(ref InvokingCount);
-                WaitingList[token] = waiter;
+                Interlocked.Increment(ref InvokingCount);
+                long token = Interlocked.Increment(ref _tokenSeed);
+                lock (WaitingList)
+                    WaitingList[token] = waiter;
                 bool disposing = false;
                 try
                 {
@@ -313,7 +329,9 @@ namespace Garberex.DataComm.Remoting.Client
                         SendServer(args);
 
                         waiter.WaitOne();
-                        RemotingResult result = ResultList[token];
+                        RemotingResult result;
+                        lock (WaitingList)
+                            result = ResultList[token];
                         Exception ex = result.Exception;
                         if (ex != null)
                         {
@@ -330,8 +348,11 @@ namespace Garberex.DataComm.Remoting.Client
                 }
                 finally
                 {
-                    WaitingList.Remove(token);
-                    ResultList.Remove(token);
+                    lock (WaitingList)
+                    {
+                        WaitingList.Remove(token);
+                        ResultList.Remove(token);
+                    }
                     Interlocked.Decrement(ref InvokingCount);
                     if (_SyncInvokMethod)
                         Monitor.Exit(InvokingSyncObject);
