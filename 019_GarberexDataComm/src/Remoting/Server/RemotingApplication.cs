@@ -660,6 +660,7 @@ namespace Garberex.DataComm.Remoting.Server {
             } else {
                 SendClient(args.Client, new RemotingResult(token, ErrorCode.InvalidAddress, true));
             }
+            ((IDisposable)context).Dispose();
             return null;
         }
 
@@ -723,6 +724,7 @@ namespace Garberex.DataComm.Remoting.Server {
 			}
 			if (context != null) {
                 RemotingApplication.RaiseClientQuitted(this, context);
+                ((IDisposable)context).Dispose();
 			}
 			lock (ClientSyncObject) {
 				this._Clients.Remove(socket);
