@@ -341,6 +341,8 @@ namespace Garberex.DataComm.Net.Async
             // Zero bytes sent is checked before SocketError and reported as ConnectionRefused.
             if (bytes == 0)
             {
+                e2.IsBusy = false;
+                e2.Set();
                 RaiseSocketFaild(e, SocketOperation.Send, SocketError.ConnectionRefused);
                 return;
             }
@@ -348,6 +350,8 @@ namespace Garberex.DataComm.Net.Async
             if (e.SocketError != SocketError.Success)
             {
                 //远程连接强制关闭一个连接。
+                e2.IsBusy = false;
+                e2.Set();
                 RaiseSocketFaild(e, SocketOperation.Send, e.SocketError);
                 return;
             }
@@ -412,6 +416,8 @@ namespace Garberex.DataComm.Net.Async
 
             if(!remoteSocket.Connected || !IsRunning)
             {
+                e2.IsBusy = false;
+                e2.Set();
                 RaiseSocketFaild(e, SocketOperation.Send, RemoteSocketCloseException);
             }
             else if (buffer == null || bufferCount == 0)
@@ -461,6 +467,8 @@ namespace Garberex.DataComm.Net.Async
                 }
                 catch (Exception ex)
                 {
+                    e2.IsBusy = false;
+                    e2.Set();
                     RaiseSocketFaild(e, SocketOperation.Send, ex);
                     // ProcessSend will not run after a throw, so the count is released here.
                     Interlocked.Decrement(ref this.SendCount);
