@@ -122,7 +122,7 @@ namespace Garberex.DataComm.Net.Async
         {
             // Total and read length both equal count, so IsFirstTime and IsCompleted are true for
             // whole messages.
-            SetBuffer(mode, count, count, buffer, 0, count, remote);
+            SetBuffer(mode, count, count, buffer, offset, count, remote);
         }
 
         /// <summary>
