@@ -258,11 +258,11 @@ namespace Garberex.DataComm.Net.Async
                     return;
                 }
                 // A synchronous completion raises no Completed event, so it is handled here.
-                // ProcessAccept then calls StartAccept again, so a run of synchronous accepts
-                // recurses.
+                // It is queued to the thread pool, so a run of synchronous accepts does not
+                // deepen the stack.
                 if (!willRaiseEvent)
                 {
-                    this.ProcessAccept(cli);
+                    ThreadPool.QueueUserWorkItem(state => this.ProcessAccept(cli));
                 }
             }
         }
@@ -275,6 +275,7 @@ namespace Garberex.DataComm.Net.Async
             if (e.SocketError != SocketError.Success)
             {
                 this.RaiseSocketFaild(e, SocketOperation.Accept, e.SocketError);
+                StartAccept();
             }
             else
             {
