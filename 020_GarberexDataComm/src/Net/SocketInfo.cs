@@ -95,7 +95,7 @@ namespace Garberex.DataComm.Net
         /// 构造
         /// </summary>
         public SocketInfo(ProtocolMode mode, int port, bool isSupportsIPv6)
-            : this(mode, new IPEndPoint(IPAddress.Loopback, port))
+            : this(mode, new IPEndPoint(IPAddress.Any, port))
         {
             _IsSupportsIPv6 = isSupportsIPv6;
         }
