@@ -200,6 +200,7 @@ namespace Garberex.DataComm.Remoting.Client
         {
             string moduleName = channelType.Name + "Proxy";
             if (moduleName[0] == 'I') moduleName = moduleName.Remove(0, 1);
+            if (!string.IsNullOrEmpty(channelType.Namespace)) moduleName = channelType.Namespace + "." + moduleName;
             TypeBuilder typeBuilder = DynamicModuleBuilder.DefineType(moduleName, ChannelTypeAttributes, ChannelBaseType);
             typeBuilder.AddInterfaceImplementation(channelType);
             // define ctor
@@ -256,6 +257,7 @@ namespace Garberex.DataComm.Remoting.Client
 
                         // interface methods
                         Type[] typeInterfaces = _ChannelType.GetInterfaces();
+                        Dictionary<MethodInfo, MethodBuilder> interfaceMethodBuilders = new Dictionary<MethodInfo, MethodBuilder>();
                         foreach (Type typeInterface in typeInterfaces)
                         {
                             typeMethods = typeInterface.GetMethods();
@@ -263,14 +265,16 @@ namespace Garberex.DataComm.Remoting.Client
                             {
                                 // Inherited interface methods need an explicit override mapping,
                                 // because the proxy only declares the outer interface directly.
-                                typeBuilder.DefineMethodOverride((MethodInfo)DefineChannelMethod(typeBuilder, methodInfo, _ContractMethods), methodInfo);
+                                MethodBuilder methodBuilder = DefineChannelMethod(typeBuilder, methodInfo, _ContractMethods);
+                                interfaceMethodBuilders[methodInfo] = methodBuilder;
+                                typeBuilder.DefineMethodOverride(methodBuilder, methodInfo);
                             }
 
                             foreach (PropertyInfo propertyInfo in typeInterface.GetProperties())
                             {
                                 PropertyBuilder propertyBuilder = typeBuilder.DefineProperty(propertyInfo.Name, PropertyAttributes.None, propertyInfo.PropertyType, null);
-                                if (propertyInfo.CanRead) propertyBuilder.SetGetMethod(DefineChannelMethod(typeBuilder, propertyInfo.GetGetMethod(), _ContractMethods));
-                                if (propertyInfo.CanWrite) propertyBuilder.SetSetMethod(DefineChannelMethod(typeBuilder, propertyInfo.GetSetMethod(), _ContractMethods));
+                                if (propertyInfo.CanRead) propertyBuilder.SetGetMethod(interfaceMethodBuilders[propertyInfo.GetGetMethod()]);
+                                if (propertyInfo.CanWrite) propertyBuilder.SetSetMethod(interfaceMethodBuilders[propertyInfo.GetSetMethod()]);
                             }
                         }
                         // The cache entry is written only after CreateType succeeds, so a failure
@@ -403,7 +407,7 @@ namespace Garberex.DataComm.Remoting.Client
                 mIL.Emit(OpCodes.Ldc_I4, parameterIndex);
                 // Argument i of the interface method is IL argument i+1 because argument 0 is
                 // this.
-                mIL.Emit(OpCodes.Ldarg, parameterIndex + 1);
+                mIL.Emit(OpCodes.Ldarg, (short)(parameterIndex + 1));
                 if (parameterTypes[parameterIndex].IsByRef)
                 {
                     // A by-ref argument is a managed pointer; it is dereferenced first, then value
@@ -422,7 +426,7 @@ namespace Garberex.DataComm.Remoting.Client
                 mIL.Emit(OpCodes.Stelem_Ref);
             }
             mIL.Emit(OpCodes.Call, invokeMethodInfo);
-            mIL.Emit(OpCodes.Stloc, localObjectArray.LocalIndex);
+            mIL.Emit(OpCodes.Stloc, localObjectArray);
             // Only by-ref parameters are written back; by-value ones in the result array are
             // ignored.
             for (int parameterIndex = 0; parameterIndex < parameterLength; parameterIndex++)
@@ -432,8 +436,8 @@ namespace Garberex.DataComm.Remoting.Client
                 {
                     Type parameterType = parameterTypes[parameterIndex].GetElementType();
                     // 如果是REF类型
-                    mIL.Emit(OpCodes.Ldarg, parameterIndex + 1);
-                    mIL.Emit(OpCodes.Ldloc, localObjectArray.LocalIndex);
+                    mIL.Emit(OpCodes.Ldarg, (short)(parameterIndex + 1));
+                    mIL.Emit(OpCodes.Ldloc, localObjectArray);
                     // Result array is offset by one from the parameters because slot 0 is the
                     // return value.
                     mIL.Emit(OpCodes.Ldc_I4, parameterIndex + 1);
@@ -457,7 +461,7 @@ namespace Garberex.DataComm.Remoting.Client
             }
             if (returnType != Types.Void)
             {
-                mIL.Emit(OpCodes.Ldloc, localObjectArray.LocalIndex);
+                mIL.Emit(OpCodes.Ldloc, localObjectArray);
                 mIL.Emit(OpCodes.Ldc_I4, 0);
                 mIL.Emit(OpCodes.Ldelem_Ref);
                 if (returnType.IsValueType)
