@@ -19,6 +19,8 @@ namespace Garberex.DataComm.Remoting.Client
         /// </summary>
         AsyncSocketClient _innerClient;
 
+        CommunicationStateEventHandler _stateChanged;
+
         IPEndPoint _serverIPEndPoint;
 
         List<MethodSyncInfo> _syncInfos;
@@ -31,8 +33,8 @@ namespace Garberex.DataComm.Remoting.Client
 
         event CommunicationStateEventHandler ICommunicationState.StateChanged
         {
-            add { _innerClient.StateChanged += value; }
-            remove { _innerClient.StateChanged -= value; }
+            add { _stateChanged += value; _innerClient.StateChanged += value; }
+            remove { _stateChanged -= value; _innerClient.StateChanged -= value; }
         }
 
         CommunicationState ICommunicationState.State => _innerClient.State;
@@ -139,8 +141,13 @@ namespace Garberex.DataComm.Remoting.Client
 
             try
             {
+                if(_innerClient != null)
+                    _innerClient.StateChanged -= _stateChanged;
+
                 _innerClient = new AsyncSocketClient(_serverIPEndPoint.ToString(),
                     new SocketInfo(ProtocolMode.Tcp, _serverIPEndPoint));
+
+                _innerClient.StateChanged += _stateChanged;
 
                 _innerClient.Open();
 
@@ -179,8 +186,11 @@ namespace Garberex.DataComm.Remoting.Client
 
             // The result must be stored before the waiter is woken, because the waiter reads it
             // straight away.
-            ResultList.Add(back.Token, back);
-            WaitingList[token].Set();
+            lock(WaitingList)
+            {
+                ResultList.Add(back.Token, back);
+                WaitingList[token].Set();
+            }
         }
 
         void CloseConnection()
@@ -222,7 +232,8 @@ namespace Garberex.DataComm.Remoting.Client
                 // The token matches the reply to this request and also counts toward the in-flight
                 // calls that CloseConnection waits for.
                 long token = Interlocked.Increment(ref InvokingCount);
-                WaitingList[token] = waiting;
+                lock(WaitingList)
+                    WaitingList[token] = waiting;
 
                 try
                 {
@@ -257,7 +268,9 @@ namespace Garberex.DataComm.Remoting.Client
 
                     waiting.WaitOne();
 
-                    var back = ResultList[token];
+                    RemotingResult back;
+                    lock(WaitingList)
+                        back = ResultList[token];
                     var err = back.Exception;
 
                     if(err == null)
@@ -289,8 +302,11 @@ namespace Garberex.DataComm.Remoting.Client
                 {
                     // Runs on failure too, so no stale waiter or result is left and the count
                     // drops back.
-                    WaitingList.Remove(token);
-                    ResultList.Remove(token);
+                    lock(WaitingList)
+                    {
+                        WaitingList.Remove(token);
+                        ResultList.Remove(token);
+                    }
                     Interlocked.Decrement(ref InvokingCount);
                 }
             }
@@ -305,7 +321,8 @@ namespace Garberex.DataComm.Remoting.Client
             using(AutoResetEvent waiting = new AutoResetEvent(false))
             {
                 long token = Interlocked.Increment(ref InvokingCount);
-                WaitingList[token] = waiting;
+                lock(WaitingList)
+                    WaitingList[token] = waiting;
 
                 bool nedClose = false;
 
@@ -328,7 +345,9 @@ namespace Garberex.DataComm.Remoting.Client
 
                         waiting.WaitOne();
 
-                        var back = ResultList[token];
+                        RemotingResult back;
+                        lock(WaitingList)
+                            back = ResultList[token];
                         var err = back.Exception;
 
                         if(err != null)
@@ -345,8 +364,11 @@ namespace Garberex.DataComm.Remoting.Client
                 }
                 finally
                 {
-                    WaitingList.Remove(token);
-                    ResultList.Remove(token);
+                    lock(WaitingList)
+                    {
+                        WaitingList.Remove(token);
+                        ResultList.Remove(token);
+                    }
                     Interlocked.Decrement(ref InvokingCount);
 
                     if(_SyncInvokMethod)
