@@ -167,8 +167,12 @@ namespace Garberex.DataComm.Remoting.Server
         {
             get
             {
-                if (_Contexts == null || !_IsOpen) return new List<RemotingContext>(0);
-                return _Contexts.Values;
+                Dictionary<string, RemotingContext> contexts = _Contexts;
+                if (contexts == null || !_IsOpen) return new List<RemotingContext>(0);
+                lock (ContextsSyncObject)
+                {
+                    return contexts.Values.ToList();
+                }
             }
         }
         #endregion
