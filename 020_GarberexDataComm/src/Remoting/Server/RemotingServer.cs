@@ -121,9 +121,12 @@ namespace Garberex.DataComm.Remoting.Server
 
             _innerServer.Close();
 
-            foreach (KeyValuePair<Socket, RemotingContext> oItem in _Clients)
+            List<Socket> clients;
+            lock (ClientSyncObject) clients = new List<Socket>(_Clients.Keys);
+
+            foreach (Socket oItem in clients)
             {
-                oItem.Key.Close();
+                oItem.Close();
             }
 
             foreach (var setting in _ServiceSettings.Values) setting.ResetInstances();
