@@ -231,7 +231,6 @@ namespace XSqlModelGenerator
         {
             // Literal braces in format must be doubled, as string.Format requires.
             WriteLine(string.Format(format, args));
-            _Output.OutputString(Environment.NewLine);
         }
     }
 
@@ -640,10 +639,11 @@ namespace XSqlModelGenerator
     public static class Msg
     {
         /// <summary>
-        /// Requires the output pane created during UI setup.
+        /// Writes nothing until the output pane created during UI setup exists.
         /// </summary>
         public static void Ouput(string content)
         {
+            if (Connect.Output == null) return;
             Connect.Output.OutputString(content);
         }
 
