@@ -108,15 +108,16 @@ namespace XSqlModelGenerator.Views.Forms
                     {
                         var textBak = text;
                         var suffix = SolutionSetting.Current.ModelSuffix;
-                        if (suffix != null && text.Length > suffix.Length)
+                        if (suffix != null && text.Length > suffix.Length
+                            && text.EndsWith(suffix, StringComparison.CurrentCultureIgnoreCase))
                         {
                             textBak = text.Remove(text.Length - suffix.Length);
                         }
 
                         // 先尝试去掉固定后缀
-                        if (LocalObjects.TryGetValue(textBak, out node)
+                        if ((LocalObjects.TryGetValue(textBak, out node) && IsTableOrView(node))
                             // 再尝试直接根据文件名查找数据库表（如果前面没有指定后缀）
-                            || LocalObjects.TryGetValue(text, out node))
+                            || (LocalObjects.TryGetValue(text, out node) && IsTableOrView(node)))
                         {
                             break;
                         }
@@ -124,8 +125,8 @@ namespace XSqlModelGenerator.Views.Forms
                         text = Msg.InputBox(this, "请输入表名...");
                         if (string.IsNullOrEmpty(text)) return;
                     }
-                    // TryGetValue replaced node with the match. It may be a directory node, since
-                    // those are in LocalObjects too.
+                    // TryGetValue replaced node with the match. Directory nodes are in LocalObjects
+                    // too, but the loop only accepts a table or view.
                     if (IsTableOrView(node))
                     {
                         var warp = GetNodeTableWarp(node, isRight);
