@@ -169,6 +169,7 @@ namespace XSqlModelGenerator.Views.Forms
 		private void btn_OK_Click(object sender, EventArgs e)
 		{
 			this.ValidateChildren(System.Windows.Forms.ValidationConstraints.Visible);
+			SolutionSetting.Current.ConnectionString = edit_ConnectionString.Text;
 			btn_OK.Focus();
 			Msg.Close(this, System.Windows.Forms.DialogResult.OK);
 		}
