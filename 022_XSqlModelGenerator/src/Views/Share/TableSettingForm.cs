@@ -78,7 +78,7 @@ namespace XSqlModelGenerator.Views.Share
         private void BindingTo(TextBox control, object dataSource, string dataMember)
         {
             control.DataBindings.Clear();
-            control.DataBindings.Add("Text", dataSource, dataMember).BindingComplete += TableSettingForm_BindingComplete;
+            control.DataBindings.Add("Text", dataSource, dataMember, true).BindingComplete += TableSettingForm_BindingComplete;
         }
 
         private TableSettingWarp _tableSettingWarp;
