@@ -175,6 +175,8 @@ namespace XSqlModelGenerator.Views.Share
                 if (Msg.ShowYesNo(this, "原内容已被修改，是否保存到文件？\r\n" + FilePath))
                 {
                     saveToolStripMenuItem_Click(null, e);
+                    // A failed write keeps the flag, so the form stays open with the edits.
+                    if (_documentChanged) e.Cancel = true;
                 }
             }
         }
