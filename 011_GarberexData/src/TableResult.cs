@@ -35,7 +35,7 @@ namespace Garberex.Data
             var result = 0;
             if (changes != null)
             {
-                result = dataAdapter.Update(changes);
+                result = dataAdapter.Update(this._Value);
                 this._Value.AcceptChanges();
             }
             return result;

@@ -46,7 +46,7 @@ namespace Garberex.Data
             int @result = 0;
             if (value != null)
             {
-                @result = dataAdapter.Update(value);
+                @result = dataAdapter.Update(_Value);
                 // Runs only if Update did not throw, so after a failure the changes stay pending
                 // for another attempt.
                 _Value.AcceptChanges();
