@@ -152,7 +152,7 @@ namespace Garberex.DataComm.Net
         /// <returns>Socket实例</returns>
         public Socket CreateSocket()
         {
-            AddressFamily family = (IsSupportsIPv6 && Socket.OSSupportsIPv6 && _EndPoint.AddressFamily == AddressFamily.InterNetworkV6) ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
+            AddressFamily family = (Socket.OSSupportsIPv6 && _EndPoint.AddressFamily == AddressFamily.InterNetworkV6) ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
 
             Socket result;
             if (_ProtocolMode == ProtocolMode.Tcp)
@@ -164,7 +164,7 @@ namespace Garberex.DataComm.Net
                 result = new Socket(family, SocketType.Dgram, ProtocolType.Udp);
             }
 
-            if (_KeepAliveSeconds != 0) SetKeepAlive(result);
+            if (_KeepAliveSeconds != 0 && _ProtocolMode == ProtocolMode.Tcp) SetKeepAlive(result);
             if (ReceiveTimeout != 0) result.ReceiveTimeout = this.ReceiveTimeout;
             if (SendTimeout != 0) result.SendTimeout = this.SendTimeout;
 
