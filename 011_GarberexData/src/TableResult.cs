@@ -36,7 +36,7 @@ namespace Garberex.Data
             if (changes != null)
             {
                 result = dataAdapter.Update(this._Value);
-                this._Value.AcceptChanges();
+                if (!this._Value.HasErrors) this._Value.AcceptChanges();
             }
             return result;
         }

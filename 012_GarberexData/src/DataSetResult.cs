@@ -47,9 +47,9 @@ namespace Garberex.Data
             if (value != null)
             {
                 @result = dataAdapter.Update(_Value);
-                // Runs only if Update did not throw, so after a failure the changes stay pending
+                // Runs only if Update did not throw and no row failed, so the changes stay pending
                 // for another attempt.
-                _Value.AcceptChanges();
+                if (!_Value.HasErrors) _Value.AcceptChanges();
             }
             return result;
         }

@@ -38,8 +38,8 @@ namespace Garberex.Data
             {
                 @result = dataAdapter.Update(_Value);
                 // Marks rows unchanged so the next update does not resend them; skipped if Update
-                // throws, so the changes stay pending.
-                _Value.AcceptChanges();
+                // throws or a row failed, so the changes stay pending.
+                if (!_Value.HasErrors) _Value.AcceptChanges();
             }
             return result;
         }
