@@ -113,22 +113,22 @@ namespace Garberex.Data.XSql {
                     }
                 }
             }
-            if (!compiled) {
-                lock (this) { 
+            lock (this) {
+                if (!compiled) {
                     _bindList.Clear();
                     _nonBindList = null;
                     _compiledText = CompileText(parameters);
                 }
-            }
-            ConvertBindValues(parameters);
-            if (_nonBindList == null) return _compiledText;
+                ConvertBindValues(parameters);
+                if (_nonBindList == null) return _compiledText;
 
-            object[] args = new object[_nonBindList.Count];
-            for (int i = 0; i < _nonBindList.Count; i++) {
-                args[i] = parameters.GetValue(_nonBindList[i]);
-            }
+                object[] args = new object[_nonBindList.Count];
+                for (int i = 0; i < _nonBindList.Count; i++) {
+                    args[i] = parameters.GetValue(_nonBindList[i]);
+                }
 
-            return string.Format(_compiledText, args);
+                return string.Format(_compiledText, args);
+            }
         }
 
         public override string Compile(XSqlParameterCollection parameters) {
