@@ -243,8 +243,9 @@ namespace Garberex.DataComm.Net.Async
                     _Server.Shutdown(SocketShutdown.Both);
                 }
                 catch (Exception) { }
-                _Server.Close();
             }
+            // Also closes a socket whose connect failed or timed out.
+            _Server.Close();
 
             // This releases any sender blocked in SendTo's WaitOne.
             if (ServerSendArgs != null) ServerSendArgs.Set();
