@@ -79,6 +79,7 @@ namespace Garberex.DataComm.Remoting.Client
         }
 
         long InvokingCount = 0;
+        long TokenSeed = 0;
         bool _SyncInvokMethod = true;
         readonly object InvokingSyncObject = new object();
 
@@ -229,9 +230,10 @@ namespace Garberex.DataComm.Remoting.Client
         {
             using(AutoResetEvent waiting = new AutoResetEvent(false))
             {
-                // The token matches the reply to this request and also counts toward the in-flight
-                // calls that CloseConnection waits for.
-                long token = Interlocked.Increment(ref InvokingCount);
+                // The call counts toward the in-flight calls that CloseConnection waits for. The
+                // token, from a seed that never goes back, matches the reply to this request.
+                Interlocked.Increment(ref InvokingCount);
+                long token = Interlocked.Increment(ref TokenSeed);
                 lock(WaitingList)
                     WaitingList[token] = waiting;
 
@@ -320,7 +322,8 @@ namespace Garberex.DataComm.Remoting.Client
 
             using(AutoResetEvent waiting = new AutoResetEvent(false))
             {
-                long token = Interlocked.Increment(ref InvokingCount);
+                Interlocked.Increment(ref InvokingCount);
+                long token = Interlocked.Increment(ref TokenSeed);
                 lock(WaitingList)
                     WaitingList[token] = waiting;
 
