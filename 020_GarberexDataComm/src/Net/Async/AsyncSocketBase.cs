@@ -243,10 +243,10 @@ namespace Garberex.DataComm.Net.Async
                         RaiseSocketFaild(e, SocketOperation.Receive, ex);
                         return;
                     }
-                    // IsBusy is cleared before the inline call, because ProcessReceive sets it
-                    // again on entry.
+                    // IsBusy is cleared before the queued call, because ProcessReceive sets it
+                    // again on entry. Queuing keeps a run of synchronous receives off the stack.
                     e2.IsBusy = false;
-                    if (!isSend) ProcessReceive(e);
+                    if (!isSend) ThreadPool.QueueUserWorkItem(state => ProcessReceive(e));
                 }
                 else
                 {
@@ -332,9 +332,9 @@ namespace Garberex.DataComm.Net.Async
             // The decrement comes before the IsRunning check so the counter stays balanced even
             // for sends that complete after stopping.
             Interlocked.Decrement(ref this.SendCount);
-            if (!IsRunning) return; //已经结束
-
             var e2 = e as SocketAsyncEventArgsClient;
+            if (!IsRunning) { e2.IsBusy = false; e2.Set(); return; } //已经结束
+
             var socket = e2.AcceptSocket;
             var bytes = e.BytesTransferred;
 
