@@ -138,9 +138,8 @@ namespace Garberex.DataComm.Net.Async
             this._MaxReceiveBufferSize2 = maxReceiveBufferSize + 5;
             this._MaxConnectionCount = maxConnectionCount;
             // The semaphore starts full, one slot per allowed connection. StartAccept takes a slot
-            // and RaiseDisconnected gives it back. It is a named system semaphore, so two servers
-            // with the same Name share one count.
-            this._ConnectionSemaphore = new Semaphore(maxConnectionCount, maxConnectionCount, this.Name + ".ConnectionSemaphore");
+            // and RaiseDisconnected gives it back. It is unnamed, so each server has its own count.
+            this._ConnectionSemaphore = new Semaphore(maxConnectionCount, maxConnectionCount);
             // Two slots are reserved per connection. With the defaults that is 2053 * 102400 * 2 =
             // 420,454,400 bytes allocated up front. At the minimum of 1024 connections and 128
             // bytes it is 133 * 1024 * 2 = 272,384.
@@ -289,6 +288,10 @@ namespace Garberex.DataComm.Net.Async
                 if (!_BufferManager.SetBuffer(e))
                     throw new Exception("全局缓冲区空间不足。");
 
+                // The client is added to the list before its first receive is started, so a
+                // receive that completes at once and disconnects finds it there.
+                this.RaiseConnected(e);
+
                 bool willRaiseEvent = false;          
                 try
                 {
@@ -297,16 +300,13 @@ namespace Garberex.DataComm.Net.Async
                 catch (Exception ex)
                 {
                     this.RaiseSocketFaild(e, SocketOperation.Receive, ex);
+                    StartAccept();
                     return;
                 }
                 // As with accept, a receive that finishes synchronously must be processed directly
                 // or its data would never be handled.
                 if (!willRaiseEvent)
                     ProcessReceive(e);
-
-                // The client is added to the list after its first receive is started and before
-                // the next accept begins, so a new accept never runs ahead of this registration.
-                this.RaiseConnected(e);
 
                 // Accepts are chained: each completed accept starts the next one, so only one
                 // accept is outstanding at a time.
