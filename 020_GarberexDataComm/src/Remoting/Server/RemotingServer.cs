@@ -83,7 +83,7 @@ namespace Garberex.DataComm.Remoting.Server
 
         public IEnumerable<RemotingContext> GetActivingClients()
         {
-            lock (ClientSyncObject) return _Clients.Values;
+            lock (ClientSyncObject) return new List<RemotingContext>(_Clients.Values);
         }
 
         #region ICommunication 成员
@@ -180,7 +180,7 @@ namespace Garberex.DataComm.Remoting.Server
             context._Certificate = certificate;
             long token = args.Arguments.Token;
             ServiceSetting oServiceSetting = null;
-            if (_ServiceSettings.TryGetValue(args.Arguments.Certificate.Address, out oServiceSetting))
+            if (certificate != null && _ServiceSettings.TryGetValue(certificate.Address, out oServiceSetting))
             {
                 if (certificate.ContractName == oServiceSetting.Contract.FullName)
                 {
@@ -210,6 +210,8 @@ namespace Garberex.DataComm.Remoting.Server
             }
             else SendClient(args.Client, new RemotingResult(token, ErrorCode.InvalidAddress, true));
 
+            // The context registered itself when it was made; a refused one leaves the list.
+            ((IDisposable)context).Dispose();
             return null;
         }
 
@@ -287,7 +289,7 @@ namespace Garberex.DataComm.Remoting.Server
                 if (!_Clients.TryGetValue(client, out context)) return;
             }
 
-            if (context != null) { RemotingContext._Current = context; RemotingApplication.RaiseClientQuitted(this); }
+            if (context != null) { RemotingContext._Current = context; RemotingApplication.RaiseClientQuitted(this); ((IDisposable)context).Dispose(); }
 
             lock (ClientSyncObject)
             {
