@@ -80,7 +80,7 @@ namespace Garberex.DataComm.Net.Async
         /// <summary>
         /// 获取是否是首次接收到数据。
         /// </summary>
-        public bool IsFirstTime { get { return _TotalLength == _Count; } }
+        public bool IsFirstTime { get { return _ReadLength == _Count; } }
         /// <summary>
         /// 获取要发送的数据是否全部接收。
         /// </summary>
