@@ -142,18 +142,19 @@ namespace Garberex.DataComm.vRemoting.Client {
                     Type[] typeInterfaces = channelType.GetInterfaces();
                     foreach (Type type in typeInterfaces) {
                         ms = type.GetMethods();
-                        foreach (MethodInfo mi in ms) typeBuilder.DefineMethodOverride(DefineChannelMethod(typeBuilder, mi), mi);
+                        Dictionary<MethodInfo, MethodBuilder> builders = new Dictionary<MethodInfo, MethodBuilder>();
+                        foreach (MethodInfo mi in ms) typeBuilder.DefineMethodOverride(builders[mi] = DefineChannelMethod(typeBuilder, mi), mi);
 
                         PropertyInfo[] pis = type.GetProperties();
                         foreach (PropertyInfo pi in pis) {
-                            // Properties get their own accessor methods here, so each accessor
-                            // gets a new LocalMethods slot in addition to the one from GetMethods.
+                            // Properties reuse the accessor methods defined from GetMethods, so each
+                            // accessor has one LocalMethods slot.
                             PropertyBuilder pb = typeBuilder.DefineProperty(pi.Name, PropertyAttributes.None, pi.PropertyType, null);
                             if (pi.CanRead) {
-                                pb.SetGetMethod(DefineChannelMethod(typeBuilder, pi.GetGetMethod()));
+                                pb.SetGetMethod(builders[pi.GetGetMethod()]);
                             }
                             if (pi.CanWrite) {
-                                pb.SetSetMethod(DefineChannelMethod(typeBuilder, pi.GetSetMethod()));
+                                pb.SetSetMethod(builders[pi.GetSetMethod()]);
                             }
                         }
                     }
