@@ -157,6 +157,55 @@ namespace Garberex.DataComm.Tests
             Assert.False(client.IsRunning);
             var failed = Assert.IsType<CommunicationFailedStateEventArgs>(states.Last());
             Assert.IsType<SocketException>(failed.Exception);
+            var unwatched = AsyncSocketClient.CreateTcp("127.0.0.1", Loopback.FreePort());
+            unwatched.Open(); // with no StateChanged handler the failure closes it all the same
+            Assert.False(unwatched.IsRunning);
+        }
+
+        [Fact]
+        public void SendsAfterCloseFailWithoutBlocking()
+        {
+            int port = Loopback.FreePort();
+            var server = AsyncServer(port);
+            var client = AsyncSocketClient.CreateTcp("127.0.0.1", port);
+            var faults = new Inbox<Exception>();
+            client.SocketFaild += (s, e) => faults.Add(e.Exception);
+            server.Open();
+            try
+            {
+                client.Open();
+                client.Close();
+                Loopback.Bounded(() => { client.Send("one"); client.Send("two"); return true; });
+                Assert.Equal(2, faults.Wait(2).Length);
+            }
+            finally { server.Close(); }
+        }
+
+        [Fact]
+        public void AHeaderSplitOverSmallReadsIsJoined()
+        {
+            int port = Loopback.FreePort();
+            var server = AsyncServer(port);
+            var atServer = new Inbox<string>();
+            server.AsyncReceive += (s, e) => atServer.Add(e.Mode + ":" + e.GetString());
+            server.Open();
+            try
+            {
+                using (var raw = new TcpClient { NoDelay = true })
+                {
+                    raw.Connect("127.0.0.1", port);
+                    var stream = raw.GetStream();
+                    byte[] text = Encoding.UTF8.GetBytes("hello world");
+                    byte[] frame = new byte[] { (byte)ReceiveMode.Full }.Concat(BitConverter.GetBytes(text.Length)).Concat(text).ToArray();
+                    foreach (var piece in new[] { new[] { 0, 2 }, new[] { 2, 2 }, new[] { 4, 1 }, new[] { 5, text.Length } })
+                    {
+                        stream.Write(frame, piece[0], piece[1]);
+                        Thread.Sleep(300); // each piece arrives as a receive of its own
+                    }
+                    Assert.Equal("Full:hello world", atServer.Wait(1)[0]);
+                }
+            }
+            finally { server.Close(); }
         }
     }
 }
