@@ -57,12 +57,16 @@ namespace XSql.Tests
         }
 
         [Fact]
-        public void Trim_without_true_children_leaves_no_prefix()
+        public void Trim_leaves_no_prefix_without_true_children_and_cuts_a_trailing_word()
         {
             var engine = Sqlite.NewEngine();
             var command = Users(engine).CreateCommand("find");
             Assert.Equal("SELECT UID, UserName, Status FROM Users ORDER BY UID", Text(command));
             Assert.Equal(3, engine.ExecuteModels<UserModel>(command).Value.Count);
+            var trailing = XSqlManager.Create(engine, "<document><xsql name='t'>SELECT COUNT(*) FROM Users <trim prefix='WHERE' trim='AND|OR'><if test='Status != null'>Status = #{Status,int} AND</if> <if test='UID != null'>UID = #{UID,int} AND</if></trim></xsql></document>");
+            var byStatus = trailing.CreateCommand("t", P("Status", 1));
+            Assert.Equal("SELECT COUNT(*) FROM Users WHERE Status = @Status", Text(byStatus));
+            Assert.Equal(2L, Count(engine, byStatus));
         }
 
         [Fact]
