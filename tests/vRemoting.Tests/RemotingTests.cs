@@ -45,6 +45,9 @@ namespace Garberex.DataComm.vRemoting.Tests
             File.WriteAllText(path, Settings(Port, "false"));
             RemotingApplication.Initialization(path);
             File.Delete(path);
+            // A service added in code joins the ones read from the file.
+            RemotingApplication.Setting["One"].AddService<IService>("Added", typeof(vRemotingTest.Server.HelloService));
+            RemotingApplication.Initialization(RemotingApplication.Setting);
             RemotingApplication.ClientJoined += (s, e) => { lock (Joined) Joined.Add(RemotingContext.Current.ClientEndPoint); };
             RemotingApplication.ClientQuitted += (s, e) => { lock (Joined) Quitted.Add(RemotingContext.Current.ClientEndPoint); };
             RemotingApplication.ClientFailed += (s, e) => { lock (Joined) Failed.Add(e); e.TerminateConnection = TerminateOnFailure; };
@@ -138,6 +141,14 @@ namespace Garberex.DataComm.vRemoting.Tests
                 Assert.Equal("连接已关闭。", Assert.Throws<TerminateException>(() => quiet.Sum(2, 3)).Message);
             }
             finally { server.TerminateOnFailure = false; }
+        }
+
+        [Fact]
+        public void ServiceAddedInCodeIsServed()
+        {
+            IService proxy = server.Create<IService>("Added");
+            Assert.Equal(5, proxy.Sum(2, 3));
+            ((IDisposable)proxy).Dispose();
         }
 
         [Fact]
