@@ -64,6 +64,24 @@ namespace Garberex.DataComm.vRemoting.Tests
             }
         }
 
+        [Fact]
+        public void TwoHostsOnOnePortAreServedByOneServer()
+        {
+            int port = ServerFixture.FreePort();
+            string two = ServerFixture.Settings(port).Replace("Name=\"One\"", "Name=\"Two\"").Replace("<Application Name=\"Test\">", "");
+            using (Run run = new Run(ServerFixture.Settings(port).Replace("</Application>", two)))
+            {
+                run.WaitFor("服务启动完毕...");
+                foreach (string host in new[] { "One", "Two" })
+                {
+                    var proxy = Garberex.DataComm.vRemoting.Client.ProxyFactory.Create<vRemotingTest.Comm.IService>("tcp://127.0.0.1:" + port + "/" + host + "/HelloService.v");
+                    Assert.Equal(5, proxy.Sum(2, 3));
+                    ((IDisposable)proxy).Dispose();
+                }
+                run.Enter();
+            }
+        }
+
         [Theory]
         [InlineData(null, "DefaultSetting.xml")]
         [InlineData("<Application Name=\"A\"><Host Name=\"One\" Port=\"0\" /></Application>", "[ErrorCode]: InvalidPort")]
