@@ -128,6 +128,7 @@ namespace Garberex.DataComm.Tests
         [Fact]
         public void Job3_SessionValuesReachTheNextCall()
         {
+            int contexts = System.Linq.Enumerable.Count(RemotingApplication.Contexts);
             var counter = app.Proxy<ICounter>("Counter");
             Assert.Equal(1, Loopback.Bounded(() => counter.Next()));
             Assert.Equal(2, Loopback.Bounded(() => counter.Next()));
@@ -136,6 +137,8 @@ namespace Garberex.DataComm.Tests
             var again = app.Proxy<ICounter>("Counter");
             Assert.Equal(3, Loopback.Bounded(() => again.Next()));
             ProxyFactory.Destroy(again);
+            // Departed clients leave the application's contexts.
+            Assert.True(SpinWait.SpinUntil(() => System.Linq.Enumerable.Count(RemotingApplication.Contexts) <= contexts, 10000));
         }
 
         [Fact]
