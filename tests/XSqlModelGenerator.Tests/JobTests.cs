@@ -55,7 +55,15 @@ namespace XSqlModelGenerator.Tests
                 Assert.Contains("COM/ActiveX support is not implemented", Ui.Messages); // mono has no COM pictures for the menu button
                 Assert.Equal(Path.Combine(session.Folder, "App", "Models") + Path.DirectorySeparatorChar, SolutionSetting.Current.ModelPath.FullName);
                 Assert.True(File.Exists(SolutionSetting.SettingPath));
+                string typed = "Data Source=" + session.Database;
+                Ui.When<SolutionSettingForm>(form =>
+                {
+                    session.SettingForms.Add(form);
+                    Ui.Find<TextBox>(Ui.Find<Control>(form, "edit_ConnectionString"), "edit_Text").Text = typed; // typed, not built
+                    Ui.Find<Button>(form, "btn_OK").PerformClick();
+                });
                 Ui.Find<Button>(main, "btn_Setting").PerformClick();
+                Assert.Equal(typed, SolutionSetting.Current.ConnectionString);
                 Assert.Equal(2, session.SettingForms.Count);
                 Assert.All(session.SettingForms, form => Assert.True(form.IsDisposed)); // from Init and from the button
                 Close(main);
@@ -65,7 +73,7 @@ namespace XSqlModelGenerator.Tests
                 var again = new Session(session.Folder).Start();
                 Assert.NotNull(again);
                 Assert.DoesNotContain(Ui.Messages, m => m.StartsWith("unexpected"));
-                Assert.Equal("data source=" + session.Database, SolutionSetting.Current.ConnectionString); // as SQLiteConnectionStringBuilder writes it
+                Assert.Equal("Data Source=" + session.Database, SolutionSetting.Current.ConnectionString); // as typed in the settings form
                 Assert.Contains("XSqlModelGenerator 已连接...", session.Dte.Output.ToString());
                 Close(again);
             });
