@@ -135,21 +135,20 @@ namespace Garberex.AOP
                 // through and skip LeaveInvoke.
                 if (!RegisteredHandlers.TryGetValue(typeName, out handlers)) return exit;
             }
-            // The list stays locked while handlers run, so a handler that registers or unregisters
-            // for the same type from another thread blocks until dispatch finishes.
-            lock (handlers)
+            // Handlers run on a copy of the list taken under its lock, with no lock held, so a
+            // handler may register or unregister handlers.
+            IAOPHandler[] snapshot;
+            lock (handlers) snapshot = handlers.ToArray();
+            entryMessage = new EnterInvokeMessage(instance, action, call);
+            foreach (IAOPHandler handler in snapshot)
             {
-                entryMessage = new EnterInvokeMessage(instance, action, call);
-                foreach (IAOPHandler handler in handlers)
-                {
-                    // Every handler sees the same message, so one that sets CallDenied is visible
-                    // to the ones after it and a later handler can clear it again.
-                    handler.EnterInvoke(entryMessage);
-                }
-                // The return value is true only when handlers exist and none left CallDenied set;
-                // the sinks then call LeaveInvoke as well.
-                exit = !entryMessage.CallDenied;
+                // Every handler sees the same message, so one that sets CallDenied is visible
+                // to the ones after it and a later handler can clear it again.
+                handler.EnterInvoke(entryMessage);
             }
+            // The return value is true only when handlers exist and none left CallDenied set;
+            // the sinks then call LeaveInvoke as well.
+            exit = !entryMessage.CallDenied;
             return exit;
         }
 
@@ -170,13 +169,12 @@ namespace Garberex.AOP
             {
                 if (!RegisteredHandlers.TryGetValue(typeName, out handlers)) return;
             }
-            lock (handlers)
+            IAOPHandler[] snapshot;
+            lock (handlers) snapshot = handlers.ToArray();
+            exitMessage = new LeaveInvokeMessage(instance, action, call, @return);
+            foreach (IAOPHandler handler in snapshot)
             {
-                exitMessage = new LeaveInvokeMessage(instance, action, call, @return);
-                foreach (IAOPHandler handler in handlers)
-                {
-                    handler.LeaveInvoke(exitMessage);
-                }
+                handler.LeaveInvoke(exitMessage);
             }
         }
     }
