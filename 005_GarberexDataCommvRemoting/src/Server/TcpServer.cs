@@ -350,7 +350,10 @@ namespace Garberex.DataComm.vRemoting.Server
 			Continue = false;
 			_toString = null;
 
-			foreach (TcpClient client in _Clients)
+			TcpClient[] clients;
+			lock (ClientSyncObject)
+				clients = _Clients.ToArray();
+			foreach (TcpClient client in clients)
 			{
 				if (client.Connected)
 					client.Close();
