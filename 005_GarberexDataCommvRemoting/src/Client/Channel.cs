@@ -236,7 +236,7 @@ namespace Garberex.DataComm.vRemoting.Client
                         RemotingException exception = returnParameters[0] as RemotingException;
                         if (exception.TerminateConnection)
                         {
-                            InvokeCount--; CloseConnection(); InvokeCount++; // mend: CloseConnection waits for InvokeCount 0, which this call itself holds
+                            InvokeCount--; CloseConnection(); InvokeCount++; // CloseConnection waits for InvokeCount 0, which this call itself holds
                             throw new TerminateException(exception.Message);
                         }
                         throw new Exception(exception.Message);

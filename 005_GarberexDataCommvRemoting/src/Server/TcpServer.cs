@@ -155,7 +155,7 @@ namespace Garberex.DataComm.vRemoting.Server
 			while (Continue)
 			{
 				if (!_Listener.Pending())
-				{ Thread.Sleep(10); continue; } // mend: wait instead of spinning a core while no client is pending
+				{ Thread.Sleep(10); continue; } // waits instead of spinning a core while no client is pending
 
 				try
 				{
