@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Garberex.DataComm.vRemoting
 {
-	/// <summary> Written for the build (defined nowhere in the first commit): the wire form of a method's values.
+	/// <summary> The wire form of a method's values.
 	/// A count, then per value a TypeCode byte and the value: primitives, decimal, DateTime and string in their
 	/// BinaryWriter form, null and DBNull as the code alone, anything else (enums, arrays, structs, classes) as a
 	/// length-prefixed block of <see cref="RemotingShare.Formatter"/>. Each value keeps its exact runtime type and

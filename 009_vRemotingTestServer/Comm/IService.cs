@@ -2,7 +2,7 @@ using System;
 
 namespace vRemotingTest.Comm
 {
-	/// <summary> Written for the build (defined nowhere in the first commit): the service contract 008 calls.</summary>
+	/// <summary> The service contract 008 calls.</summary>
 	public interface IService
 	{
 		int Sum(int a, int b);
@@ -14,7 +14,7 @@ namespace vRemotingTest.Comm
 		void Square(int value, out long squared);
 	}
 
-	/// <summary> Written for the build: a rectangle whose Area is filled in by IService.CalculateArea.</summary>
+	/// <summary> A rectangle whose Area is filled in by IService.CalculateArea.</summary>
 	[Serializable]
 	public struct Rectangle
 	{

@@ -3,7 +3,7 @@ using vRemotingTest.Comm;
 
 namespace vRemotingTest.Server
 {
-	/// <summary> Written for the build (defined nowhere in the first commit): the service DefaultSetting.xml hosts at One/HelloService.v.</summary>
+	/// <summary> The service DefaultSetting.xml hosts at One/HelloService.v.</summary>
 	public class HelloService : IService
 	{
 		public int Sum(int a, int b) { return a + b; }

@@ -1,6 +1,6 @@
 namespace Garberex.DataComm.vRemoting.Server
 {
-	/// <summary> Written for the build (defined nowhere in the first commit): the server as RemotingApplication
+	/// <summary> The server as RemotingApplication
 	/// holds it, a remoting server that can also be opened, closed and disposed.</summary>
 	internal interface _IServer : IServer, ICommunication, System.IDisposable
 	{

@@ -1,7 +1,7 @@
 namespace RemotingInterfaces
 {
     /// <summary>
-    /// Written for the build (RemotingTester names it, nothing defines it): the contract the demo
+    /// The contract the demo
     /// server hosts. A client compiles this same file (or references GarberexDemo1.exe) and calls
     /// it through ProxyFactory&lt;ITest&gt;; the server matches it by full name.
     /// </summary>
