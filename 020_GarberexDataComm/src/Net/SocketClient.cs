@@ -78,7 +78,7 @@ namespace Garberex.DataComm.Net
             _Server = _SocketInfo.CreateSocket();
             Exception connectEx = null;
             //异步尝试连接到服务器
-            bool isConnected = false, isTimeout = false;
+            bool attemptCompleted = false, isTimeout = false;
             _Server.BeginConnect(_SocketInfo.EndPoint, (ar) =>
             {
                 try
@@ -94,13 +94,13 @@ namespace Garberex.DataComm.Net
                 {
                     connectEx = e;
                 }
-                isConnected = true;
+                attemptCompleted = true;
                 ConnectTimeoutObject.Set();
             }, null);
 
             //等待连接结果
             ConnectTimeoutObject.WaitOne(this._ConnectTimeout, true);
-            if (isConnected)
+            if (attemptCompleted)
             {
                 //已连接处理
                 if (connectEx != null)

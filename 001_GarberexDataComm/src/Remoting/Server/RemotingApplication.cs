@@ -214,8 +214,8 @@ namespace Garberex.DataComm.Remoting.Server
 
             lock (ContextsSyncObject)
             {
-                // Keys are client endpoints compared without case. Dictionary.Add throws if the
-                // same endpoint is already present.
+                // Keys are client endpoints compared without case. A context for an endpoint that
+                // is already present replaces the old one.
                 _Contexts[context.ClientEndPoint] = context;
             }
         }

@@ -230,12 +230,12 @@ namespace Garberex.DataComm.Net.Async
                 // socket and args level.
                 if (IsRunning && socket.Connected && e2.IsConnected)
                 {
-                    bool isSend = false;
+                    bool willRaiseEvent = false;
                     try
                     {
                         // ReceiveAsync returns false when it finishes synchronously. Completed is
                         // not raised then, so the result is processed inline below.
-                        isSend = socket.ReceiveAsync(e);
+                        willRaiseEvent = socket.ReceiveAsync(e);
                     }
                     catch (Exception ex)
                     {
@@ -246,7 +246,7 @@ namespace Garberex.DataComm.Net.Async
                     // IsBusy is cleared before the queued call, because ProcessReceive sets it
                     // again on entry. Queuing keeps a run of synchronous receives off the stack.
                     e2.IsBusy = false;
-                    if (!isSend) ThreadPool.QueueUserWorkItem(state => ProcessReceive(e));
+                    if (!willRaiseEvent) ThreadPool.QueueUserWorkItem(state => ProcessReceive(e));
                 }
                 else
                 {
@@ -460,10 +460,10 @@ namespace Garberex.DataComm.Net.Async
                     Buffer.BlockCopy(buffer, bufferOffset, buff2, offset, bufferCount); //将实际数据添加到实际
                 }
                 e.SetBuffer(buff2, 0, len2);
-                bool isSend = false;
+                bool willRaiseEvent = false;
                 try
                 {
-                    isSend = remoteSocket.SendAsync(e);
+                    willRaiseEvent = remoteSocket.SendAsync(e);
                 }
                 catch (Exception ex)
                 {
@@ -474,7 +474,7 @@ namespace Garberex.DataComm.Net.Async
                     Interlocked.Decrement(ref this.SendCount);
                     return;
                 }
-                if (isSend == false)
+                if (willRaiseEvent == false)
                 {
                     ProcessSend(e);
                 }

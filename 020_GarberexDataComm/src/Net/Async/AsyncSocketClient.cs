@@ -140,7 +140,7 @@ namespace Garberex.DataComm.Net.Async
             var connectArgs = new SocketAsyncEventArgs();
             connectArgs.RemoteEndPoint = socketInfo.EndPoint;
             ManualResetEvent ConnectTimeoutObject = new ManualResetEvent(false);
-            bool isConnected = false;
+            bool attemptCompleted = false;
             bool isTimeout = false;
             Exception connectEx = null;
             EventHandler<SocketAsyncEventArgs> evt = delegate(object ss, SocketAsyncEventArgs ee)
@@ -193,7 +193,7 @@ namespace Garberex.DataComm.Net.Async
                 }
                 // This flag means only that the attempt completed. Success or failure is carried
                 // in connectEx.
-                isConnected = true;
+                attemptCompleted = true;
                 ConnectTimeoutObject.Set();
             };
             connectArgs.Completed += evt;
@@ -208,7 +208,7 @@ namespace Garberex.DataComm.Net.Async
             // comes first.
             ConnectTimeoutObject.WaitOne(_ConnectTimeout, true);
 
-            if (isConnected)
+            if (attemptCompleted)
             {
                 if (connectEx != null) throw connectEx;
             }

@@ -135,7 +135,7 @@ namespace Garberex.DataComm.Net.Async
             this._MaxReceiveBufferSize = maxReceiveBufferSize;
             // Each slot is 5 bytes larger than the requested packet size. With the default 2048
             // that is 2053, and this size is also used for the socket send and receive buffers.
-            this._MaxReceiveBufferSize2 = maxReceiveBufferSize + 5;
+            this._MaxReceiveBufferSize2 = maxReceiveBufferSize + DefaultMessageSize;
             this._MaxConnectionCount = maxConnectionCount;
             // The semaphore starts full, one slot per allowed connection. StartAccept takes a slot
             // and RaiseDisconnected gives it back. It is unnamed, so each server has its own count.
@@ -174,9 +174,9 @@ namespace Garberex.DataComm.Net.Async
         /// </summary>
         protected override void OnClose()
         {
-            bool i = true;
+            bool clientsRemain = true;
             //关闭客户端连接
-            while (i)
+            while (clientsRemain)
             {
                 // Shutdown waits until the server is not busy, closes every idle client, and
                 // retries every 333 ms until the list is empty.
@@ -184,15 +184,15 @@ namespace Garberex.DataComm.Net.Async
                 {
                     lock (_AcceptClients)
                     {
-                        int x = 0;
-                        // x is not advanced after a disconnect because RaiseDisconnected removes
-                        // the entry, which shifts the next client into index x.
-                        while (x < _AcceptClients.Count)
+                        int index = 0;
+                        // index is not advanced after a disconnect because RaiseDisconnected removes
+                        // the entry, which shifts the next client into that index.
+                        while (index < _AcceptClients.Count)
                         {
-                            SocketAsyncEventArgsServer e = _AcceptClients[x] as SocketAsyncEventArgsServer;
+                            SocketAsyncEventArgsServer e = _AcceptClients[index] as SocketAsyncEventArgsServer;
                             if (!e.IsBusy)
                             {
-                                var z = e.AcceptSocket;
+                                var clientSocket = e.AcceptSocket;
                                 RaiseDisconnected(e);
                                 // Shutdown and Close are retried until one pass completes without
                                 // an exception.
@@ -200,23 +200,23 @@ namespace Garberex.DataComm.Net.Async
                                 {
                                     try
                                     {
-                                        if (z.Connected)
+                                        if (clientSocket.Connected)
                                         {
-                                            z.Shutdown(SocketShutdown.Both);
-                                            z.Close();
+                                            clientSocket.Shutdown(SocketShutdown.Both);
+                                            clientSocket.Close();
                                         }
                                         break;
                                     }
                                     catch (Exception) { }
                                 }
                             }
-                            else x++;
+                            else index++;
                         }
                     }
 
-                    lock (_AcceptClients) { i = _AcceptClients.Count != 0; }
+                    lock (_AcceptClients) { clientsRemain = _AcceptClients.Count != 0; }
                 }
-                if (i) Thread.Sleep(333);
+                if (clientsRemain) Thread.Sleep(333);
             }
             //停止监听端口
             _ServerSocket.Close();

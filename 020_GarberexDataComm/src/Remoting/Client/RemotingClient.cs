@@ -106,12 +106,12 @@ namespace Garberex.DataComm.Remoting.Client
             {
                 // Host and port come before the first '/'. A missing '/', ':' or port makes the
                 // lines below throw, and that is reported as a bad address.
-                int starti = addr.IndexOf('/');
-                string[] ipStr = addr.Substring(0, starti).Split(':');
+                int slashIndex = addr.IndexOf('/');
+                string[] hostAndPort = addr.Substring(0, slashIndex).Split(':');
 
-                serverIPEndPoint = new IPEndPoint(System.Net.NetExts.ParseAddress(ipStr[0]), int.Parse(ipStr[1]));
+                serverIPEndPoint = new IPEndPoint(System.Net.NetExts.ParseAddress(hostAndPort[0]), int.Parse(hostAndPort[1]));
 
-                _shortAddress = addr.Substring(starti + 1);
+                _shortAddress = addr.Substring(slashIndex + 1);
             }
             catch(Exception)
             {
@@ -327,7 +327,7 @@ namespace Garberex.DataComm.Remoting.Client
                 lock(WaitingList)
                     WaitingList[token] = waiting;
 
-                bool nedClose = false;
+                bool needClose = false;
 
                 try
                 {
@@ -357,7 +357,7 @@ namespace Garberex.DataComm.Remoting.Client
                         {
                             // The connection is closed only when the server marks the error as
                             // terminating.
-                            nedClose = back.IsTerminated;
+                            needClose = back.IsTerminated;
                             throw err;
                         }
 
@@ -379,7 +379,7 @@ namespace Garberex.DataComm.Remoting.Client
 
                     // Runs after the decrement, so CloseConnection's wait for zero in-flight calls
                     // does not count this call.
-                    if(nedClose)
+                    if(needClose)
                         CloseConnection();
                 }
             }
