@@ -151,16 +151,16 @@ namespace Garberex
 
             Family complexValue = CreateLiLeiFamily();
 
-            // Both counters accumulate HignSerializer output; the one named phpLength and printed
-            // as "PHP Length" holds the Complex (Family) total, not PHP output.
-            long hignLength = 0;
-            CodeTimer.TimeLine("Simple", 100000, c => WriteTest(simpleValue, hignSer, ref hignLength));
-            long phpLength = 0;
+            // Both counters accumulate HignSerializer output; the Complex (Family) total is printed
+            // as "PHP Length".
+            long simpleLength = 0;
+            CodeTimer.TimeLine("Simple", 100000, c => WriteTest(simpleValue, hignSer, ref simpleLength));
+            long complexLength = 0;
             // complexValue is the cyclic Family graph built by CreateLiLeiFamily.
-            CodeTimer.TimeLine("Complex", 100000, c => WriteTest(complexValue, hignSer, ref phpLength));
+            CodeTimer.TimeLine("Complex", 100000, c => WriteTest(complexValue, hignSer, ref complexLength));
 
-            Console.WriteLine("Hign Length:{0}", hignLength / 100000);
-            Console.WriteLine("PHP Length:{0}", phpLength / 100000);
+            Console.WriteLine("Hign Length:{0}", simpleLength / 100000);
+            Console.WriteLine("PHP Length:{0}", complexLength / 100000);
 
 
             Console.WriteLine();

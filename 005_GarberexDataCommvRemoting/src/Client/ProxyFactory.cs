@@ -198,9 +198,9 @@ namespace Garberex.DataComm.vRemoting.Client {
             // never saved.
             AssemblyBuilder ab = ad.DefineDynamicAssembly(new AssemblyName(ChannelAssemblyName), AssemblyBuilderAccess.Run);
             ModuleBuilder mb = ab.DefineDynamicModule(ChannelModuleName, true);
-            TypeBuilder typebuld = mb.DefineType(sName, ChannelTypeAttributes, ChannelBaseType);
-            typebuld.AddInterfaceImplementation(channelType);
-            ConstructorBuilder newctor = typebuld.DefineConstructor(MethodAttributes.Public, CallingConventions.HasThis, ProxyConstructorArgTypes);
+            TypeBuilder typeBuilder = mb.DefineType(sName, ChannelTypeAttributes, ChannelBaseType);
+            typeBuilder.AddInterfaceImplementation(channelType);
+            ConstructorBuilder newctor = typeBuilder.DefineConstructor(MethodAttributes.Public, CallingConventions.HasThis, ProxyConstructorArgTypes);
             ConstructorInfo baseCtor = ChannelBaseType.GetConstructor(ChannelConstructorArgTypes);
             ILGenerator cIL = newctor.GetILGenerator();
             cIL.Emit(OpCodes.Ldarg_0);
@@ -208,7 +208,7 @@ namespace Garberex.DataComm.vRemoting.Client {
             cIL.Emit(OpCodes.Ldstr, channelType.FullName);
             cIL.Emit(OpCodes.Call, baseCtor);
             cIL.Emit(OpCodes.Ret);
-            return typebuld;
+            return typeBuilder;
         }
         static MethodBuilder DefineChannelMethod(TypeBuilder typeBuilder, MethodInfo methodInfo) {
             ParameterInfo[] pis = methodInfo.GetParameters();

@@ -78,23 +78,23 @@ namespace Garberex.DataComm.vRemoting.Server.Settings {
         internal override void Initialization(XmlElement element) {
             base.Initialization(element);
 
-            string _Port_ = element.TryGetAttribute(PortAttribute);
-            if (string.IsNullOrEmpty(_Port_)) throw CreateException(ServerErrorCode.EmptyAttribute, PortAttribute);
-            int _Prot_;
+            string portText = element.TryGetAttribute(PortAttribute);
+            if (string.IsNullOrEmpty(portText)) throw CreateException(ServerErrorCode.EmptyAttribute, PortAttribute);
+            int port;
             // Zero and negative values are rejected along with values of 65536 and above, so a
             // port of 0 never reaches the listener from XML.
-            if (int.TryParse(_Port_, out _Prot_) && _Prot_ > 0 && _Prot_ < 65536) _Port = _Prot_;
-            else throw CreateException(ServerErrorCode.InvalidPort, PortAttribute, _Port_);
+            if (int.TryParse(portText, out port) && port > 0 && port < 65536) _Port = port;
+            else throw CreateException(ServerErrorCode.InvalidPort, PortAttribute, portText);
 
-            XmlNodeList _Services_ = element.SelectNodes(ServiceElement);
+            XmlNodeList serviceNodes = element.SelectNodes(ServiceElement);
             // Service names are keyed case-insensitively, so "Orders" and "orders" in the same
             // host collide and the second Add throws.
-            _Services = new Dictionary<string, ServiceSetting>(_Services_.Count, StringComparer.OrdinalIgnoreCase);
+            _Services = new Dictionary<string, ServiceSetting>(serviceNodes.Count, StringComparer.OrdinalIgnoreCase);
 
-            string _Address_ = element.TryGetAttribute(AddressAttribute);
+            string addressText = element.TryGetAttribute(AddressAttribute);
             // An explicit address must be a literal IP; IPAddress.Parse throws a FormatException
             // here rather than a setting exception when it is not.
-            if (!string.IsNullOrEmpty(_Address_)) _Address = IPAddress.Parse(_Address_);
+            if (!string.IsNullOrEmpty(addressText)) _Address = IPAddress.Parse(addressText);
             else {
                 try {
                     // With no address attribute, the first IPv4 address of the local host name is
@@ -102,17 +102,17 @@ namespace Garberex.DataComm.vRemoting.Server.Settings {
                     _Address = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault(d => d.AddressFamily == AddressFamily.InterNetwork);
                 }
                 catch (Exception) {
-                    throw CreateException(ServerErrorCode.InvalidAddress, AddressAttribute, _Address_);
+                    throw CreateException(ServerErrorCode.InvalidAddress, AddressAttribute, addressText);
                 }
                 // Both a lookup failure and a host with no IPv4 address report InvalidAddress with
                 // the empty attribute value.
-                if (_Address == null) throw CreateException(ServerErrorCode.InvalidAddress, AddressAttribute, _Address_);
+                if (_Address == null) throw CreateException(ServerErrorCode.InvalidAddress, AddressAttribute, addressText);
             }
 
             ServiceSetting srv;
             // Services are read after the address so each ServiceSetting sees a fully initialized
             // host through _Host.
-            foreach (XmlElement e in _Services_) {
+            foreach (XmlElement e in serviceNodes) {
                 srv = new ServiceSetting();
                 srv._Host = this;
                 srv.Initialization(e);
