@@ -841,7 +841,7 @@ namespace Garberex.Data
             int index = 0;
             DbCommand dbCommand1 = null;
             Exception exception = null;
-            ExecuteCommand dbCommand2 = null;
+            ExecuteCommand current = null;
             bool flag = (completed != null);
             DbTransaction dbTransaction = null;
             ExecuteCommand command = null;
@@ -854,19 +854,19 @@ namespace Garberex.Data
 
                 while (index < commands.Count)
                 {
-                    dbCommand2 = commands[index];
+                    current = commands[index];
                     // Null entries in the list are skipped, but index still advances past them, so
                     // callback indexes match list positions.
-                    if (dbCommand2 != null)
+                    if (current != null)
                     {
                         // Only the first command has its Aborted flag reset. The other commands
                         // keep whatever Aborted value they already had.
                         if (index == 0)
                         {
-                            command = dbCommand2;
-                            dbCommand2.Aborted = false;
+                            command = current;
+                            current.Aborted = false;
                         }
-                        dbCommand1 = CreateCommand(connection, dbCommand2);
+                        dbCommand1 = CreateCommand(connection, current);
                         // command is captured only at index 0. If commands[0] is null, command
                         // stays null and this line throws for the first non-null command, which
                         // rolls the whole batch back. Every command's DbCommand is attached to the
@@ -874,7 +874,7 @@ namespace Garberex.Data
                         command.SetRuntimeObject(dbCommand1);
                         dbCommand1.Transaction = dbTransaction;
                         num += dbCommand1.ExecuteNonQuery();
-                        if (flag && !completed(index, dbCommand2))
+                        if (flag && !completed(index, current))
                         {
                             throw ExecuteAbortException.Instance;
                         }
