@@ -276,7 +276,7 @@ namespace XSqlModelGenerator
             Commands2 commands = (Commands2)_applicationObject.Commands;// 可以与菜单绑定的命令项集合
             string toolsMenuName = "Tools";// 菜单项名称
 
-            //将菜单项添加到 visual stuido的菜单栏中
+            //将菜单项添加到 Visual Studio的菜单栏中
             CommandBar menuBarCommandBar = ((CommandBars)_applicationObject.CommandBars)["MenuBar"];// 固定名称，菜单栏
             // Menus are looked up by their fixed names; a missing one throws here, outside the
             // try, and reaches the catch in OnConnection.
@@ -318,16 +318,16 @@ namespace XSqlModelGenerator
                 // loads the icon resource.
                 SetControlPicture(item, Global.AppImage);
                 
-                //将菜单项添加到visio stuido的右键快捷菜单项中
+                //将菜单项添加到Visual Studio的右键快捷菜单项中
                 CommandBar contextMenu = ((CommandBars)_applicationObject.CommandBars)["Context Menus"];// 固定名称 visual studio窗体快捷菜单集合
                 CommandBarPopup projsolItem = (CommandBarPopup)contextMenu.Controls["Project and Solution Context Menus"];
                 CommandBarPopup projItem = (CommandBarPopup)projsolItem.Controls["Project"];
                 CommandBarPopup solutionItem = (CommandBarPopup)projsolItem.Controls["Solution"];
-                CommandBarPopup fsolderItem = (CommandBarPopup)projsolItem.Controls["Folder"];
+                CommandBarPopup folderItem = (CommandBarPopup)projsolItem.Controls["Folder"];
                 CommandBarPopup itemItem = (CommandBarPopup)projsolItem.Controls["Item"];
 
                 SetControlPicture(command.AddControl(projItem.CommandBar, projItem.CommandBar.Controls.Count) as CommandBarButton, Global.AppImage);
-                SetControlPicture(command.AddControl(fsolderItem.CommandBar, fsolderItem.Controls.Count) as CommandBarButton, Global.AppImage);
+                SetControlPicture(command.AddControl(folderItem.CommandBar, folderItem.Controls.Count) as CommandBarButton, Global.AppImage);
                 SetControlPicture(command.AddControl(itemItem.CommandBar, itemItem.CommandBar.Controls.Count) as CommandBarButton, Global.AppImage);
             }
             catch(Exception ex)

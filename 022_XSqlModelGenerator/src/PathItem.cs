@@ -56,13 +56,13 @@ namespace XSqlModelGenerator
             EnvDTE.Project proj = direItem.ContainingProject;
             string prefix = "[" + Path.GetFileNameWithoutExtension(proj.UniqueName) + "]";
             string projectPath = proj.FullName;
-            string tfullName = Path.GetDirectoryName(projectPath);
-            if (tfullName.StartsWith("\\"))
-                tfullName = tfullName.RemoveEnd();
+            string projectDirectory = Path.GetDirectoryName(projectPath);
+            if (projectDirectory.StartsWith("\\"))
+                projectDirectory = projectDirectory.RemoveEnd();
             string dirPath = AddInHelper.GetFullPath(direItem);
             return new PathItem()
             {
-                _Name = prefix + dirPath.Remove(0, tfullName.Length),
+                _Name = prefix + dirPath.Remove(0, projectDirectory.Length),
                 _FullName = dirPath,
                 _projectFullName = projectPath,
                 _IsProject = false,

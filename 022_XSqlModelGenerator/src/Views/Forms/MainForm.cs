@@ -106,16 +106,16 @@ namespace XSqlModelGenerator.Views.Forms
                     // typed by the user get the same stripping.
                     while (true)
                     {
-                        var textBak = text;
+                        var nameWithoutSuffix = text;
                         var suffix = SolutionSetting.Current.ModelSuffix;
                         if (suffix != null && text.Length > suffix.Length
                             && text.EndsWith(suffix, StringComparison.CurrentCultureIgnoreCase))
                         {
-                            textBak = text.Remove(text.Length - suffix.Length);
+                            nameWithoutSuffix = text.Remove(text.Length - suffix.Length);
                         }
 
                         // 先尝试去掉固定后缀
-                        if ((LocalObjects.TryGetValue(textBak, out node) && IsTableOrView(node))
+                        if ((LocalObjects.TryGetValue(nameWithoutSuffix, out node) && IsTableOrView(node))
                             // 再尝试直接根据文件名查找数据库表（如果前面没有指定后缀）
                             || (LocalObjects.TryGetValue(text, out node) && IsTableOrView(node)))
                         {

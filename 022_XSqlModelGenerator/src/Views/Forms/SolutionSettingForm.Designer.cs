@@ -33,9 +33,9 @@ namespace XSqlModelGenerator.Views.Forms
 
 			edit_Templates.BeginUpdate();
 			edit_Templates.Items.Clear();
-			foreach (string templad in System.IO.Directory.GetFiles(directory))
+			foreach (string templatePath in System.IO.Directory.GetFiles(directory))
 			{
-				edit_Templates.Items.Add(System.IO.Path.GetFileName(templad));
+				edit_Templates.Items.Add(System.IO.Path.GetFileName(templatePath));
 			}
 			edit_Templates.EndUpdate();
 		}
