@@ -9,17 +9,17 @@ namespace Garberex.DataComm.vRemoting
 		/// <summary> [Formatter] 二进制序列化程序。</summary>
 		public static readonly BinaryFormatter Formatter = new BinaryFormatter() { AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple };
 
-		private static int _KeepAliveSeconds = 1200000;
+		private static int _KeepAliveMilliseconds = 1200000;
 		private static byte[] KeepAliveOptionValues;
 
-		public static int KeepAliveSeconds
+		public static int KeepAliveMilliseconds
 		{
-			get { return _KeepAliveSeconds; }
+			get { return _KeepAliveMilliseconds; }
 			set
 			{
-				if (_KeepAliveSeconds != value)
+				if (_KeepAliveMilliseconds != value)
 				{
-					_KeepAliveSeconds = value;
+					_KeepAliveMilliseconds = value;
 					KeepAliveOptionValues = null;
 				}
 			}
@@ -32,8 +32,8 @@ namespace Garberex.DataComm.vRemoting
 				uint dummy = 0;
 				KeepAliveOptionValues = new byte[System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 3];
 				BitConverter.GetBytes((uint)1).CopyTo(KeepAliveOptionValues, 0);
-				BitConverter.GetBytes((uint)_KeepAliveSeconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy));
-				BitConverter.GetBytes((uint)_KeepAliveSeconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 2);
+				BitConverter.GetBytes((uint)_KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy));
+				BitConverter.GetBytes((uint)_KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 2);
 			}
 
 			scoket.IOControl(IOControlCode.KeepAliveValues, KeepAliveOptionValues, null);

@@ -31,21 +31,21 @@ namespace Garberex.DataComm.Net
         /// Despite its name, this field holds milliseconds. The default of 1200000 ms is exposed as
         /// 1200 seconds.
         /// </summary>
-        private uint _KeepAliveSeconds = 1200000;
+        private uint _KeepAliveMilliseconds = 1200000;
         /// <summary>
         /// 获取或设置每一个保持连接激活的时间间隔（小于顺势链接断开检测的时间）。
         /// </summary>
         public uint KeepAliveSeconds
         {
-            get { return _KeepAliveSeconds / 1000; }
+            get { return _KeepAliveMilliseconds / 1000; }
             set
             {
                 // Converts seconds to milliseconds. The product is a uint, so inputs above 4294967
                 // seconds wrap unless checked arithmetic is enabled.
                 value *= 1000;
-                if (_KeepAliveSeconds != value)
+                if (_KeepAliveMilliseconds != value)
                 {
-                    _KeepAliveSeconds = value;
+                    _KeepAliveMilliseconds = value;
                     // The cached option buffer is dropped only when the value changes, so the next
                     // socket rebuilds it.
                     KeepAliveOptionValues = null;
@@ -99,9 +99,9 @@ namespace Garberex.DataComm.Net
                 // interval, all in milliseconds.
                 KeepAliveOptionValues = new byte[System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 3];
                 BitConverter.GetBytes((uint)1).CopyTo(KeepAliveOptionValues, 0);
-                BitConverter.GetBytes(_KeepAliveSeconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy));       // 发送keep-alive探测包的间隔时间。
+                BitConverter.GetBytes(_KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy));       // 发送keep-alive探测包的间隔时间。
                 // The idle time and the probe interval both use the same value.
-                BitConverter.GetBytes(_KeepAliveSeconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 2);       // 超时发送探测包的间隔时间。
+                BitConverter.GetBytes(_KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 2);       // 超时发送探测包的间隔时间。
             }
             scoket.IOControl(IOControlCode.KeepAliveValues, KeepAliveOptionValues, null);
         }
@@ -125,7 +125,7 @@ namespace Garberex.DataComm.Net
             }
 
             // A value of zero, or a UDP socket, skips keep-alive setup, leaving the OS default.
-            if (_KeepAliveSeconds != 0 && _ProtocolMode == ProtocolMode.Tcp)
+            if (_KeepAliveMilliseconds != 0 && _ProtocolMode == ProtocolMode.Tcp)
             {
                 SetKeepAlive(server);
             }

@@ -14,13 +14,13 @@ namespace Garberex.DataComm.Remoting
         /// Despite the name this is in milliseconds: 20 * 60 * 1000 = 1,200,000 ms, which is 20
         /// minutes.
         /// </summary>
-        private static Int32 _KeepAliveSeconds = 20 * 60 * 1000; //20分钟保活一次通讯。
-        public static Int32 KeepAliveSeconds
+        private static Int32 _KeepAliveMilliseconds = 20 * 60 * 1000; //20分钟保活一次通讯。
+        public static Int32 KeepAliveMilliseconds
         {
-            get { return _KeepAliveSeconds; }
+            get { return _KeepAliveMilliseconds; }
             // Changing the interval clears the cached option bytes so the next socket gets the new
             // value.
-            set { if (_KeepAliveSeconds != value) { _KeepAliveSeconds = value; KeepAliveOptionValues = null; } }
+            set { if (_KeepAliveMilliseconds != value) { _KeepAliveMilliseconds = value; KeepAliveOptionValues = null; } }
         }
 
         private static Byte[] KeepAliveOptionValues;
@@ -33,8 +33,8 @@ namespace Garberex.DataComm.Remoting
                 // between probes, both set to the same millisecond value.
                 KeepAliveOptionValues = new byte[Marshal.SizeOf(dummy) * 3];
                 BitConverter.GetBytes((uint)1).CopyTo(KeepAliveOptionValues, 0);
-                BitConverter.GetBytes((uint)_KeepAliveSeconds).CopyTo(KeepAliveOptionValues, Marshal.SizeOf(dummy));
-                BitConverter.GetBytes((uint)_KeepAliveSeconds).CopyTo(KeepAliveOptionValues, Marshal.SizeOf(dummy) * 2);
+                BitConverter.GetBytes((uint)_KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, Marshal.SizeOf(dummy));
+                BitConverter.GetBytes((uint)_KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, Marshal.SizeOf(dummy) * 2);
             }
             scoket.IOControl(IOControlCode.KeepAliveValues, KeepAliveOptionValues, null);
         }

@@ -58,7 +58,7 @@ namespace Garberex.DataComm.Net
         /// <summary>
         /// 原始的KeepAlive毫秒数，用于IOControl
         /// </summary>
-        private uint _KeepAliveSeconds = 20 * 60 * 1000;
+        private uint _KeepAliveMilliseconds = 20 * 60 * 1000;
         /// <summary>
         /// Socket接收超时的时限
         /// </summary>
@@ -107,14 +107,14 @@ namespace Garberex.DataComm.Net
         {
             get
             {
-                return _KeepAliveSeconds / 1000;
+                return _KeepAliveMilliseconds / 1000;
             }
             set
             {
                 value = value * 1000;
-                if (_KeepAliveSeconds != value)
+                if (_KeepAliveMilliseconds != value)
                 {
-                    _KeepAliveSeconds = value;
+                    _KeepAliveMilliseconds = value;
                     KeepAliveOptionValues = null;
                 }
             }
@@ -137,10 +137,10 @@ namespace Garberex.DataComm.Net
                 BitConverter.GetBytes((uint)1).CopyTo(KeepAliveOptionValues, 0);
 
                 //多长时间没有数据通讯开始执行（以毫秒为单位）
-                BitConverter.GetBytes(_KeepAliveSeconds).CopyTo(KeepAliveOptionValues, Marshal.SizeOf(uintValue));
+                BitConverter.GetBytes(_KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, Marshal.SizeOf(uintValue));
 
                 //每次执行侦测时间间隔（以毫秒为单位）
-                BitConverter.GetBytes(_KeepAliveSeconds).CopyTo(KeepAliveOptionValues, Marshal.SizeOf(uintValue) * 2);
+                BitConverter.GetBytes(_KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, Marshal.SizeOf(uintValue) * 2);
             }
 
             scoket.IOControl(IOControlCode.KeepAliveValues, KeepAliveOptionValues, null);
@@ -164,7 +164,7 @@ namespace Garberex.DataComm.Net
                 result = new Socket(family, SocketType.Dgram, ProtocolType.Udp);
             }
 
-            if (_KeepAliveSeconds != 0 && _ProtocolMode == ProtocolMode.Tcp) SetKeepAlive(result);
+            if (_KeepAliveMilliseconds != 0 && _ProtocolMode == ProtocolMode.Tcp) SetKeepAlive(result);
             if (ReceiveTimeout != 0) result.ReceiveTimeout = this.ReceiveTimeout;
             if (SendTimeout != 0) result.SendTimeout = this.SendTimeout;
 

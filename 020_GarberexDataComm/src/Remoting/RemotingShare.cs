@@ -16,20 +16,20 @@ namespace Garberex.DataComm.Remoting
         /// <summary>
         /// Written into the keep-alive options below as both the time and the interval.
         /// </summary>
-        private static int _KeepAliveSeconds = 1200000;
+        private static int _KeepAliveMilliseconds = 1200000;
         /// <summary>
         /// 长连接的保活时间
         /// </summary>
-        public static int KeepAliveSeconds
+        public static int KeepAliveMilliseconds
         {
-            get { return _KeepAliveSeconds; }
+            get { return _KeepAliveMilliseconds; }
             set
             {
                 // Clearing the cached buffer makes the next SetKeepAlive rebuild it with the new
                 // value. Sockets already configured keep their old settings.
-                if (_KeepAliveSeconds != value)
+                if (_KeepAliveMilliseconds != value)
                 {
-                    _KeepAliveSeconds = value;
+                    _KeepAliveMilliseconds = value;
                     KeepAliveOptionValues = null;
                 }
             }
@@ -44,8 +44,8 @@ namespace Garberex.DataComm.Remoting
                 // 4 to 7 and 8 to 11 both hold 1200000.
                 KeepAliveOptionValues = new byte[System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 3];
                 BitConverter.GetBytes((uint)(1)).CopyTo(KeepAliveOptionValues, 0);
-                BitConverter.GetBytes((uint)KeepAliveSeconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy));
-                BitConverter.GetBytes((uint)KeepAliveSeconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 2);
+                BitConverter.GetBytes((uint)KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy));
+                BitConverter.GetBytes((uint)KeepAliveMilliseconds).CopyTo(KeepAliveOptionValues, System.Runtime.InteropServices.Marshal.SizeOf(dummy) * 2);
             }
             // One shared buffer is reused for every socket.
             scoket.IOControl(IOControlCode.KeepAliveValues, KeepAliveOptionValues, null);
