@@ -269,8 +269,7 @@ namespace Garberex
         /// </summary>
         public override string ToString()
         {
-            string s = string.Format("ID:{0}\r\nUsername:{1}\r\nPassword:{2}\r\nFullname:{3}\r\nMemo:{4}", ID, Username, Password, Fullname, Memo);
-            return s;
+            return string.Format("ID:{0}\r\nUsername:{1}\r\nPassword:{2}\r\nFullname:{3}\r\nMemo:{4}", ID, Username, Password, Fullname, Memo);
         }
     }
 

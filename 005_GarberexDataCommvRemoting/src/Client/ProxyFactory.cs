@@ -164,8 +164,7 @@ namespace Garberex.DataComm.vRemoting.Client {
             try {
                 // The proxy constructor takes only the URL; the contract's full name is passed to
                 // Channel by the emitted constructor.
-                TChannel proxy = (TChannel)RemotingCacher<TChannel, Type>.Instance2.GetConstructor(ProxyConstructorArgTypes).Invoke(new object[] { url });
-                return proxy;
+                return (TChannel)RemotingCacher<TChannel, Type>.Instance2.GetConstructor(ProxyConstructorArgTypes).Invoke(new object[] { url });
             }
             catch (Exception ex) {
                 // A failed construction discards the cached type so the next call rebuilds it; the
@@ -245,7 +244,6 @@ namespace Garberex.DataComm.vRemoting.Client {
 
         static void GenerateILCodeForMethod(int methodIndex, ILGenerator mIL, Type returnType, Type[] parameterTypes) {
             int argsCount = parameterTypes.Length;
-            MethodInfo invokeMethod = ChannelInvokeMethod;
             LocalBuilder valuePack = mIL.DeclareLocal(typeof(object[]));
             mIL.Emit(OpCodes.Ldarg_0);
             mIL.Emit(OpCodes.Ldc_I4, methodIndex);
@@ -271,7 +269,7 @@ namespace Garberex.DataComm.vRemoting.Client {
                 }
                 mIL.Emit(OpCodes.Stelem_Ref);
             }
-            mIL.Emit(OpCodes.Call, invokeMethod);
+            mIL.Emit(OpCodes.Call, ChannelInvokeMethod);
             mIL.Emit(OpCodes.Stloc, valuePack);
             for (int index = 0; index < argsCount; index++) {
                 if (parameterTypes[index].IsByRef) {

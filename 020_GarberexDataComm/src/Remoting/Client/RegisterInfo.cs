@@ -386,7 +386,6 @@ namespace Garberex.DataComm.Remoting.Client
         private static void GenerateILCodeForMethod(int ident, ILGenerator mIL, Type returnType, Type[] parameterTypes)
         {
             int parameterLength = parameterTypes.Length;
-            MethodInfo invokeMethodInfo = ChannelInvokeMethod;
 
             // Holds the object[] returned by InvokeMethod; slot 0 is the return value and slot i+1
             // the updated value of parameter i.
@@ -425,7 +424,7 @@ namespace Garberex.DataComm.Remoting.Client
                 }
                 mIL.Emit(OpCodes.Stelem_Ref);
             }
-            mIL.Emit(OpCodes.Call, invokeMethodInfo);
+            mIL.Emit(OpCodes.Call, ChannelInvokeMethod);
             mIL.Emit(OpCodes.Stloc, localObjectArray);
             // Only by-ref parameters are written back; by-value ones in the result array are
             // ignored.

@@ -150,11 +150,11 @@ namespace XSqlModelGenerator.Views.Forms
 			{
 				toolTip1.SetToolTip(btn.EditTextControl, "【完整路径】" + item.FullName);
 
-				if (btn == edit_ModelPath && (object)item != (object)SolutionSetting.Current.ModelPath)
+				if (btn == edit_ModelPath && item != SolutionSetting.Current.ModelPath)
 				{
 					SolutionSetting.Current.ModelPath = item;
 				}
-				else if (btn == edit_XSqlPath && (object)item != (object)SolutionSetting.Current.XSqlPath)
+				else if (btn == edit_XSqlPath && item != SolutionSetting.Current.XSqlPath)
 				{
 					SolutionSetting.Current.XSqlPath = item;
 				}
