@@ -168,7 +168,7 @@ namespace XSqlModelGenerator
             Project proj = this.Project;
             ProjectItem item = proj.ProjectItems.AddFromFile(path);
             if (copyAlways)
-                item.Properties.Item("CopyToOutputDirectory").Value = 1;
+                item.Properties.Item("CopyToOutputDirectory").Value = (int)CopyToOutputDirectory.CopyAlways;
             if (openFile)
             {
                 Connect.ApplicationObject.ItemOperations.OpenFile(path, item.Kind);

@@ -204,7 +204,7 @@ internal class ReceiveTranslater
             }
             var mode = buffer[offset++];
             count--;
-            if (mode < 1 || mode > 2)
+            if (mode < (byte)ReceiveMode.Full || mode > (byte)ReceiveMode.Once)
             {
                 OwnerAsyncSocket.RaiseNoneReceive(from, buffer, offset, count);
                 Buffer = null;

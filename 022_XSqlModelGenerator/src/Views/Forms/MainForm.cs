@@ -67,7 +67,7 @@ namespace XSqlModelGenerator.Views.Forms
         bool IsTableOrView(TreeNode node)
         {
             // Root nodes also carry image 0 or 1, so requiring a parent excludes them.
-            return node.Parent != null && (node.ImageIndex == 0 || node.ImageIndex == 1);
+            return node.Parent != null && (node.ImageIndex == (int)NodeObjectType.Table || node.ImageIndex == (int)NodeObjectType.View);
         }
         bool IsDirectoryNode(TreeNode node)
         {
@@ -228,8 +228,8 @@ namespace XSqlModelGenerator.Views.Forms
             tview_Objects.BeginUpdate();
             XSqlTreeNode = new TreeNode("XSql");
             tview_Objects.Nodes.Add(XSqlTreeNode);
-            XSqlTreeNode.ImageIndex = 2;
-            XSqlTreeNode.SelectedImageIndex = 2;
+            XSqlTreeNode.ImageIndex = (int)NodeObjectType.XSql;
+            XSqlTreeNode.SelectedImageIndex = (int)NodeObjectType.XSql;
             foreach (var file in files)
             {
                 AddXSqlNode(file);
@@ -243,8 +243,8 @@ namespace XSqlModelGenerator.Views.Forms
             // The double-click handler reads Name as the file path and as the editor form name.
             parentNode.Name = file;
             XSqlTreeNode.Nodes.Add(parentNode);
-            parentNode.ImageIndex = 2;
-            parentNode.SelectedImageIndex = 2;
+            parentNode.ImageIndex = (int)NodeObjectType.XSql;
+            parentNode.SelectedImageIndex = (int)NodeObjectType.XSql;
 
             LocalXSqls[file] = parentNode;
         }
