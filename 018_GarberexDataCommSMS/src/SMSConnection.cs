@@ -172,18 +172,18 @@ namespace Garberex.DataComm.SMS
 		{
 			TryOpen();
 			string result;
-			uint no = 0;
+			uint status = 0;
 			try
 			{
 				// The enum's numeric value is passed as a string, so Unread becomes "0" and All
 				// becomes "4"; reordering SMSType changes what the device is asked for.
-				no = SMSCom.Sms_Receive(Convert.ToInt32(smsType).ToString(), out result);
+				status = SMSCom.Sms_Receive(Convert.ToInt32(smsType).ToString(), out result);
 			}
 			catch (Exception ex)
 			{
 				return ex;
 			}
-			if (no != 1)
+			if (status != 1)
 				return new Exception("短信猫设备的短信读取失败！");
 			else
 				return new StringResult(result);
@@ -192,16 +192,16 @@ namespace Garberex.DataComm.SMS
 		public Result SMSDelete(string index)
 		{
 			TryOpen();
-			uint no = 0;
+			uint status = 0;
 			try
 			{
-				no = SMSCom.Sms_Delete(index);
+				status = SMSCom.Sms_Delete(index);
 			}
 			catch (Exception ex)
 			{
 				return ex;
 			}
-			if (no != 1)
+			if (status != 1)
 				return string.Format("删除短信索引“{0}”失败！", index);
 			else
 				return Result.Successfully;
@@ -210,16 +210,16 @@ namespace Garberex.DataComm.SMS
 		public Result SMSSend(string mobile, string content)
 		{
 			TryOpen();
-			uint no = 0;
+			uint status = 0;
 			try
 			{
-				no = SMSCom.Sms_Send(mobile, content);
+				status = SMSCom.Sms_Send(mobile, content);
 			}
 			catch (Exception ex)
 			{
 				return ex;
 			}
-			if (no != 1)
+			if (status != 1)
 				return string.Format("发送“{0}”到 {1} 失败！", content, mobile);
 			else
 				return Result.Successfully;
