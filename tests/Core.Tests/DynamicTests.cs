@@ -39,7 +39,7 @@ namespace Garberex.Tests
     public class DynamicTests
     {
         [Fact]
-        public void Job3_ProgramTest2ClassAndStruct()
+        public void ProgramTest2ClassAndStruct()
         {
             var output = new StringWriter();
             var oldOut = Console.Out;

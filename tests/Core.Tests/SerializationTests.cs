@@ -57,7 +57,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void Job2_RoundTrips()
+        public void RoundTrips()
         {
             foreach (SerializerBase serializer in new SerializerBase[] { new HignSerializer(), new PHPSerializer() })
             {
@@ -86,7 +86,7 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void Job1_ProgramMainPrintsEveryTest()
+        public void ProgramMainPrintsEveryTest()
         {
             var output = new StringWriter();
             var oldOut = Console.Out;

@@ -55,9 +55,8 @@ namespace Garberex.Data.Tests
             return Convert.ToInt64(Engine.ExecuteScalar("SELECT COUNT(*) FROM " + T + " WHERE " + where).Value);
         }
 
-        // Job 1
         [Fact]
-        public void Job1_ConnectRunWithEachParameterFormAndReportErrors()
+        public void ConnectRunWithEachParameterFormAndReportErrors()
         {
             Ok(Engine.TestConnection());
             string insert = "INSERT INTO " + T + " (id, name) VALUES (@id, @name)";
@@ -75,9 +74,8 @@ namespace Garberex.Data.Tests
             Assert.Contains("syntax", wrong.Message, StringComparison.OrdinalIgnoreCase);
         }
 
-        // Job 2
         [Fact]
-        public void Job2_ReadTablesAndDataSetsWriteBackAndReadWithCallback()
+        public void ReadTablesAndDataSetsWriteBackAndReadWithCallback()
         {
             TableResult table = Engine.ExecuteTable("SELECT id, name, score FROM " + T + " ORDER BY id");
             Ok(table);
@@ -99,9 +97,8 @@ namespace Garberex.Data.Tests
             Assert.Equal(new[] { "anna", "bob" }, names);
         }
 
-        // Job 3
         [Fact]
-        public void Job3_RowsToEntitiesAndModels()
+        public void RowsToEntitiesAndModels()
         {
             EntityCollectionResult<Person> people = Engine.ExecuteEntities<Person>("SELECT * FROM " + T + " ORDER BY id");
             Ok(people);
@@ -125,9 +122,8 @@ namespace Garberex.Data.Tests
             Assert.Equal("bob#2", Engine.ExecuteModel<LoadedPerson>("SELECT * FROM " + T + " WHERE id = 2").Value.Label);
         }
 
-        // Job 4
         [Fact]
-        public void Job4_SeveralStatementsBatchesTransactionsAndContext()
+        public void SeveralStatementsBatchesTransactionsAndContext()
         {
             string insert = "INSERT INTO " + T + " (id, name) VALUES ";
             List<ExecuteCommand> batch = new List<ExecuteCommand> { insert + "(3, 'c')", insert + "(1, 'dup')", insert + "(4, 'd')" };
@@ -176,9 +172,8 @@ namespace Garberex.Data.Tests
             Assert.Equal(1L, Count("id = 3"));
         }
 
-        // Job 5
         [Fact]
-        public void Job5_EventsAbortManagerAndSchema()
+        public void EventsAbortManagerAndSchema()
         {
             List<string> seen = new List<string>();
             Engine.Executing += (s, e) => seen.Add("executing " + e.ExecuteType + " " + e.Command.CommandText);

@@ -8,7 +8,7 @@ namespace Garberex.Data.Tests
     public class OracleJobs
     {
         [Fact]
-        public void Job6_OracleRefusesWithoutLicenceAndPaginationBuildsPagedSql()
+        public void OracleRefusesWithoutLicenceAndPaginationBuildsPagedSql()
         {
             OracleQuery oracle = new OracleQuery("orcl", "scott", "tiger");
             Assert.Contains("License Path=" + OracleQuery.LicensePath, oracle.ConnectionString);

@@ -81,7 +81,7 @@ namespace Garberex.DataComm.Tests
         public DemoServerTests(DemoServer server) { this.server = server; }
 
         [Fact]
-        public void Job1_MainOpensTheSettingsFileAndPrintsStates()
+        public void MainOpensTheSettingsFileAndPrintsStates()
         {
             var lines = server.Lines;
             int opening = Array.IndexOf(lines, "Application State Opening");
@@ -92,7 +92,7 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void Job2_ProxyCallsAddAndTheServerPrintsTheCall()
+        public void ProxyCallsAddAndTheServerPrintsTheCall()
         {
             string address = server.Address("Test");
             ProxyFactory<ITest>.Register(address);
@@ -115,7 +115,7 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void Job2_WrongAddressOrContractIsRefusedWithItsCode()
+        public void WrongAddressOrContractIsRefusedWithItsCode()
         {
             // (ProxyFactory<ITest>.Create() takes the first registration of its type: these are removed again.)
             ProxyFactory.Register("wrong", typeof(ITest), server.Address("Nothing"));

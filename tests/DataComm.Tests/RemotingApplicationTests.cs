@@ -103,7 +103,7 @@ namespace Garberex.DataComm.Tests
         public RemotingApplicationTests(CodeBuiltApplication app) { this.app = app; }
 
         [Fact]
-        public void Job1_CodeBuiltSettingOpens()
+        public void CodeBuiltSettingOpens()
         {
             Assert.True(app.Opened.IsSucceed, app.Opened.Message);
             Assert.True(RemotingApplication.Actived);
@@ -111,7 +111,7 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void Job3_JoinedHandlerCanRefuseTheUser()
+        public void JoinedHandlerCanRefuseTheUser()
         {
             string contract = null;
             EventHandler refuse = (s, e) => { contract = RemotingContext.Current.Certificate.ContractName; RemotingContext.Current.IsValidUser = false; };
@@ -126,7 +126,7 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void Job3_SessionValuesReachTheNextCall()
+        public void SessionValuesReachTheNextCall()
         {
             int contexts = System.Linq.Enumerable.Count(RemotingApplication.Contexts);
             var counter = app.Proxy<ICounter>("Counter");
@@ -142,7 +142,7 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void Job3_InstanceModesGiveTheirLifetimes()
+        public void InstanceModesGiveTheirLifetimes()
         {
             Func<string, int> id = service =>
             {
@@ -170,7 +170,7 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void Job3_ServiceFailureReachesClientFailedAndTheClient()
+        public void ServiceFailureReachesClientFailedAndTheClient()
         {
             var failures = new List<Exception>();
             ClientFailedEventHandler record = (s, e) => { lock (failures) failures.Add(e.Exception); e.TerminateConnection = true; };

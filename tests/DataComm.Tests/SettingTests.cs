@@ -33,7 +33,7 @@ namespace Garberex.DataComm.Tests
         static string Service(string type, string mode = "Default") { return "<Service Name='S' Type='" + type + "' Contract='" + ICounter + "' InstanceMode='" + mode + "'/>"; }
 
         [Fact]
-        public void Job5_MissingAttributeFailsWithTheResourceMessage()
+        public void MissingAttributeFailsWithTheResourceMessage()
         {
             var e = Load(App(Host("")));
             Assert.Equal(ServerErrorCode.EmptyAttribute, e.ErrorCode);

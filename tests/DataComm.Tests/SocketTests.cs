@@ -40,7 +40,7 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void Job4_AsyncServerAndClientExchangeFramedMessages()
+        public void AsyncServerAndClientExchangeFramedMessages()
         {
             int port = Loopback.FreePort();
             var server = AsyncServer(port);
@@ -73,7 +73,7 @@ namespace Garberex.DataComm.Tests
         }
 
         [Fact]
-        public void Job4_SyncServerAndClientExchangeMessages()
+        public void SyncServerAndClientExchangeMessages()
         {
             int port = Loopback.FreePort();
             var server = new SocketServer(ProtocolMode.Tcp, "127.0.0.1", port);

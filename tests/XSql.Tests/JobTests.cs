@@ -29,7 +29,7 @@ namespace XSql.Tests
         }
 
         [Fact]
-        public void Job1_register_create_and_package_load_documents()
+        public void register_create_and_package_load_documents()
         {
             var engine = Sqlite.NewEngine();
             var doc = Users(engine);
@@ -47,7 +47,7 @@ namespace XSql.Tests
         }
 
         [Fact]
-        public void Job2_xsql_renders_sql_and_parameters_and_runs()
+        public void xsql_renders_sql_and_parameters_and_runs()
         {
             var engine = Sqlite.NewEngine();
             var command = Users(engine).CreateCommand("find", P("Name", "cid").Add("Status", "1"));
@@ -58,7 +58,7 @@ namespace XSql.Tests
         }
 
         [Fact]
-        public void Job3_Db_and_DbContext_execute_named_xsql()
+        public void Db_and_DbContext_execute_named_xsql()
         {
             var engine = Sqlite.NewEngine();
             Users(engine);
@@ -84,7 +84,7 @@ namespace XSql.Tests
         }
 
         [Fact]
-        public void Job4_factory_document_saves_and_loads_again()
+        public void factory_document_saves_and_loads_again()
         {
             var engine = Sqlite.NewEngine();
             var f = new XSqlFactory(engine);
@@ -103,7 +103,7 @@ namespace XSql.Tests
         }
 
         [Fact]
-        public void Job5_malformed_document_and_unknown_name_give_XSqlException()
+        public void malformed_document_and_unknown_name_give_XSqlException()
         {
             var engine = Sqlite.NewEngine();
             var bad = Assert.Throws<XSqlException>(() => engine.Register("XSql.Tests.Bad", Sqlite.Path_("Bad.xsql")));

@@ -11,7 +11,7 @@ namespace XSqlFormDemo.Tests
     public class JobTests
     {
         [Fact]
-        public void Job1_SeedUserLogsIn()
+        public void SeedUserLogsIn()
         {
             Demo.Start();
             Share.Init(null);
@@ -30,7 +30,7 @@ namespace XSqlFormDemo.Tests
         }
 
         [Fact]
-        public void Job2_SendingAChatListsItAndStoresIt()
+        public void SendingAChatListsItAndStoresIt()
         {
             Demo.Start();
             Share.Init(Demo.Login("admin", "123456"));

@@ -46,7 +46,7 @@ namespace XSqlModelGenerator.Tests
         }
 
         [Fact]
-        public void Job1_OpenTool_AsksForSettings_SavesThem_AndReadsThemBackOnTheNextStart()
+        public void OpenTool_AsksForSettings_SavesThem_AndReadsThemBackOnTheNextStart()
         {
             var session = new Session();
             Ui.Run(() =>
@@ -80,7 +80,7 @@ namespace XSqlModelGenerator.Tests
         }
 
         [Fact]
-        public void Job1_ConnectionThatFails_IsReported()
+        public void ConnectionThatFails_IsReported()
         {
             var session = new Session();
             Ui.Run(() =>
@@ -94,7 +94,7 @@ namespace XSqlModelGenerator.Tests
         }
 
         [Fact]
-        public void Job2_Browse_TreeGroupsByPrefix_LoadsTableSettings_SavesChanges_RightDoubleClickReloads()
+        public void Browse_TreeGroupsByPrefix_LoadsTableSettings_SavesChanges_RightDoubleClickReloads()
         {
             var session = new Session();
             Ui.Run(() =>
@@ -132,7 +132,7 @@ namespace XSqlModelGenerator.Tests
         }
 
         [Fact]
-        public void Job3_Preview_ShowsTheClass_Generate_WritesFiles_AddsThemToTheProject_SetsOldFilesAside()
+        public void Preview_ShowsTheClass_Generate_WritesFiles_AddsThemToTheProject_SetsOldFilesAside()
         {
             var session = new Session();
             Ui.Run(() =>
@@ -172,7 +172,7 @@ namespace XSqlModelGenerator.Tests
         }
 
         [Fact]
-        public void Job4_EditXSql_CompletesTagsAndAttributes_Folds_Formats_Saves_Validates()
+        public void EditXSql_CompletesTagsAndAttributes_Folds_Formats_Saves_Validates()
         {
             var session = new Session();
             string file = Path.Combine(session.Folder, "App", "XSql", "sys_userModel.xsql");

@@ -87,7 +87,7 @@ namespace Garberex.DataComm.vRemoting.Tests
             server.Settle();
         }
 
-        /// <summary> Job 2: what 008 does, against 009's service, and the joined / quitted events with the client's endpoint.</summary>
+        /// <summary> What 008 does, against 009's service, and the joined / quitted events with the client's endpoint.</summary>
         [Fact]
         public void ClientCallsEveryServiceMethodAndTheServerSeesItJoinAndQuit()
         {
@@ -114,7 +114,7 @@ namespace Garberex.DataComm.vRemoting.Tests
             Assert.Empty(server.Failed);
         }
 
-        /// <summary> Job 3: a call that throws on the server.</summary>
+        /// <summary> A call that throws on the server.</summary>
         [Fact]
         public void ServerExceptionComesBackToTheClientAndRaisesClientFailed()
         {

@@ -50,7 +50,7 @@ namespace Garberex.DataComm.vRemoting.Tests
             }
         }
 
-        /// <summary> Job 1: 009 starts, serves until Enter, then closes.</summary>
+        /// <summary> 009 starts, serves until Enter, then closes.</summary>
         [Fact]
         public void ServerStartsServesUntilEnterAndCloses()
         {
