@@ -27,7 +27,7 @@ namespace Garberex.Data.Tests
     }
 
     /// <summary>
-    /// Issue 7, jobs 1-5, run on each engine (SQLiteJobs, MySqlJobs). Each test gets its own table.
+    /// The engine jobs, run on each engine (SQLiteJobs, MySqlJobs). Each test gets its own table.
     /// </summary>
     public abstract class EngineJobs : IDisposable
     {

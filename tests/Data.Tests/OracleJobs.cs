@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Garberex.Data.Tests
 {
-    /// <summary>Issue 7, job 6: Oracle through the DDTek stand-in (no server, no licence key).</summary>
+    /// <summary>Oracle through the DDTek stand-in (no server, no licence key).</summary>
     public class OracleJobs
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace XSql.Tests
 {
-    /// <summary>One test per job of the XSql issue, on SQLite.</summary>
+    /// <summary>One test per XSql job, on SQLite.</summary>
     public class JobTests
     {
         internal static IXSqlDocument Users(QueryEngineBase engine)
