@@ -333,7 +333,7 @@ namespace Garberex.DataComm.Net.Async
             // for sends that complete after stopping.
             Interlocked.Decrement(ref this.SendCount);
             var e2 = e as SocketAsyncEventArgsClient;
-            if (!IsRunning) { e2.IsBusy = false; e2.Set(); return; } //已经结束
+            if (!IsRunning) { ReleaseSend(e2); return; } //已经结束
 
             var socket = e2.AcceptSocket;
             var bytes = e.BytesTransferred;
@@ -341,8 +341,7 @@ namespace Garberex.DataComm.Net.Async
             // Zero bytes sent is checked before SocketError and reported as ConnectionRefused.
             if (bytes == 0)
             {
-                e2.IsBusy = false;
-                e2.Set();
+                ReleaseSend(e2);
                 RaiseSocketFaild(e, SocketOperation.Send, SocketError.ConnectionRefused);
                 return;
             }
@@ -350,8 +349,7 @@ namespace Garberex.DataComm.Net.Async
             if (e.SocketError != SocketError.Success)
             {
                 //远程连接强制关闭一个连接。
-                e2.IsBusy = false;
-                e2.Set();
+                ReleaseSend(e2);
                 RaiseSocketFaild(e, SocketOperation.Send, e.SocketError);
                 return;
             }
@@ -388,6 +386,16 @@ namespace Garberex.DataComm.Net.Async
         }
 
         /// <summary>
+        /// Frees the args of a send that ends without RaiseSend, so the next SendTo on them does not
+        /// wait forever.
+        /// </summary>
+        private static void ReleaseSend(SocketAsyncEventArgsClient eClient)
+        {
+            eClient.IsBusy = false;
+            eClient.Set();
+        }
+
+        /// <summary>
         /// 发送数据到远程客户端。
         /// </summary>
         /// <param name="e">与远程客户端 Socket 连接的 Socket 异步状态。</param>
@@ -416,8 +424,7 @@ namespace Garberex.DataComm.Net.Async
 
             if(!remoteSocket.Connected || !IsRunning)
             {
-                e2.IsBusy = false;
-                e2.Set();
+                ReleaseSend(e2);
                 RaiseSocketFaild(e, SocketOperation.Send, RemoteSocketCloseException);
             }
             else if (buffer == null || bufferCount == 0)
@@ -467,8 +474,7 @@ namespace Garberex.DataComm.Net.Async
                 }
                 catch (Exception ex)
                 {
-                    e2.IsBusy = false;
-                    e2.Set();
+                    ReleaseSend(e2);
                     RaiseSocketFaild(e, SocketOperation.Send, ex);
                     // ProcessSend will not run after a throw, so the count is released here.
                     Interlocked.Decrement(ref this.SendCount);
