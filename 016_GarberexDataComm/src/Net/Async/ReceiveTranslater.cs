@@ -181,16 +181,8 @@ internal class ReceiveTranslater
         if (LastMessageLength == 0)
         {
             if (count == 0) return true;
-            if (LastReadLength + count < maxHeadLength)//接收到的长度还不够一个头
-            {
-                newBuffer = new byte[LastReadLength + count];
-                if (LastReadLength > 0) Array.Copy(Buffer, 0, newBuffer, 0, LastReadLength);
-                Array.Copy(buffer, offset, newBuffer, LastReadLength, count);
-                Buffer = newBuffer;
-                LastReadLength += count;
-                return true;
-            }
-
+            // Bytes kept from earlier short reads are joined first, so a header split over
+            // several reads is kept whole.
             if (LastReadLength > 0)
             {
                 newBuffer = new byte[LastReadLength + count];
@@ -201,6 +193,13 @@ internal class ReceiveTranslater
                 count = newBuffer.Length;
                 Buffer = null;
                 LastReadLength = 0;
+            }
+            if (count < maxHeadLength)//接收到的长度还不够一个头
+            {
+                Buffer = new byte[count];
+                Array.Copy(buffer, offset, Buffer, 0, count);
+                LastReadLength = count;
+                return true;
             }
             var mode = buffer[offset++];
             count--;
