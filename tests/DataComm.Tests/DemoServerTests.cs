@@ -127,5 +127,16 @@ namespace Garberex.DataComm.Tests
             ProxyFactory.Unregister("wrong");
             ProxyFactory.Unregister("none");
         }
+
+        [Fact]
+        public void AConnectionDroppedBeforeTheReplyFailsTheWaitingCall()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            System.Threading.Tasks.Task.Run(() => { using (var peer = listener.AcceptSocket()) peer.Receive(new byte[1]); });
+            ProxyFactory.Register("dropped", typeof(ITest), "tcp://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/Demo/Test.v");
+            try { Assert.IsType<Garberex.DataComm.Remoting.TerminateException>(Loopback.BoundedError(() => ProxyFactory.CreateObject("dropped"))); }
+            finally { ProxyFactory.Unregister("dropped"); listener.Stop(); }
+        }
     }
 }

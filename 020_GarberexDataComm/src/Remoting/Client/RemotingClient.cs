@@ -149,6 +149,7 @@ namespace Garberex.DataComm.Remoting.Client
                     new SocketInfo(ProtocolMode.Tcp, _serverIPEndPoint));
 
                 _innerClient.StateChanged += _stateChanged;
+                _innerClient.StateChanged += _innerClient_StateChanged;
 
                 _innerClient.Open();
 
@@ -192,6 +193,16 @@ namespace Garberex.DataComm.Remoting.Client
                 ResultList.Add(back.Token, back);
                 WaitingList[token].Set();
             }
+        }
+
+        private void _innerClient_StateChanged(object sender, CommunicationStateEventArgs e)
+        {
+            // A closed connection brings no more replies: every waiting call wakes, finds no
+            // result and fails.
+            if(e.State == CommunicationState.Closed)
+                lock(WaitingList)
+                    foreach(AutoResetEvent waiting in WaitingList.Values)
+                        waiting.Set();
         }
 
         void CloseConnection()
@@ -272,7 +283,8 @@ namespace Garberex.DataComm.Remoting.Client
 
                     RemotingResult back;
                     lock(WaitingList)
-                        back = ResultList[token];
+                        if(!ResultList.TryGetValue(token, out back))
+                            throw new TerminateException("连接已关闭。");
                     var err = back.Exception;
 
                     if(err == null)
@@ -350,7 +362,8 @@ namespace Garberex.DataComm.Remoting.Client
 
                         RemotingResult back;
                         lock(WaitingList)
-                            back = ResultList[token];
+                            if(!ResultList.TryGetValue(token, out back))
+                                throw new TerminateException("连接已关闭。");
                         var err = back.Exception;
 
                         if(err != null)
