@@ -145,6 +145,7 @@ namespace Garberex.DataComm.Remoting.Client
                 _innerClient = new AsyncSocketClient(_serverIPEndPoint.ToString(), new SocketInfo(ProtocolMode.Tcp, _serverIPEndPoint));
                 if (_stateChanged != null)
                     _innerClient.StateChanged += _stateChanged;
+                _innerClient.StateChanged += _innerClient_StateChanged;
                 _innerClient.Open();
                 if (_innerClient.IsRunning)
                 {
@@ -179,6 +180,16 @@ namespace Garberex.DataComm.Remoting.Client
                 ResultList.Add(result.Token, result);
                 WaitingList[token].Set();
             }
+        }
+
+        void _innerClient_StateChanged(object sender, CommunicationStateEventArgs e)
+        {
+            // A closed connection brings no more replies: every waiting call wakes, finds no
+            // result and fails.
+            if (e.State == CommunicationState.Closed)
+                lock (WaitingList)
+                    foreach (AutoResetEvent waiter in WaitingList.Values)
+                        waiter.Set();
         }
 
         private void CloseConnection()
@@ -254,7 +265,8 @@ namespace Garberex.DataComm.Remoting.Client
                     waiter.WaitOne();
                     RemotingResult result;
                     lock (WaitingList)
-                        result = ResultList[token];
+                        if (!ResultList.TryGetValue(token, out result))
+                            throw new TerminateException("连接已关闭。");
                     Exception ex = result.Exception;
                     if (ex == null)
                     {
@@ -331,7 +343,8 @@ namespace Garberex.DataComm.Remoting.Client
                         waiter.WaitOne();
                         RemotingResult result;
                         lock (WaitingList)
-                            result = ResultList[token];
+                            if (!ResultList.TryGetValue(token, out result))
+                                throw new TerminateException("连接已关闭。");
                         Exception ex = result.Exception;
                         if (ex != null)
                         {
