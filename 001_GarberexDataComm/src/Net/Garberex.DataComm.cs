@@ -301,6 +301,7 @@ namespace Garberex.DataComm.Remoting.Client
 			try
 			{
 				_innerClient = new AsyncSocketClient(_serverIPEndPoint.ToString(), new SocketInfo(ProtocolMode.Tcp, _serverIPEndPoint));
+				_innerClient.StateChanged += _innerClient_StateChanged;
 				_innerClient.Open();
 				// The receive handler and the contract sync are only set up when Open left the
 				// client running.
@@ -331,6 +332,16 @@ namespace Garberex.DataComm.Remoting.Client
 				// finds it under its token.
 				WaitingList[token].Set();
 			}
+		}
+
+		private void _innerClient_StateChanged(object sender, CommunicationStateEventArgs e)
+		{
+			// A closed connection brings no more replies: every waiting call wakes, finds no
+			// result and fails.
+			if (e.State == CommunicationState.Closed)
+				lock (WaitingList)
+					foreach (var waitHandle in WaitingList.Values)
+						waitHandle.Set();
 		}
 
 		private void CloseConnection()
@@ -379,7 +390,8 @@ namespace Garberex.DataComm.Remoting.Client
 					waitHandle.WaitOne();
 					RemotingResult result;
 					lock (WaitingList)
-						result = ResultList[token];
+						if (!ResultList.TryGetValue(token, out result))
+							throw new TerminateException("连接已关闭。");
 					var ex = result.Exception;
 					if (ex == null)
 						_syncInfos = RemotingShare.Formatter.FastReadBytes<List<MethodSyncInfo>>(result.Value as Byte[]);
@@ -427,7 +439,8 @@ namespace Garberex.DataComm.Remoting.Client
 						waitHandle.WaitOne();
 						RemotingResult result;
 						lock (WaitingList)
-							result = ResultList[token];
+							if (!ResultList.TryGetValue(token, out result))
+								throw new TerminateException("连接已关闭。");
 						var ex = result.Exception;
 						if (ex != null)
 						{
