@@ -125,6 +125,7 @@ namespace XSql.Tests
                 + "<xsql name='values' cache='values'>SELECT <if test='x == 1'>1</if><else>2</else>, #{x}</xsql>"
                 + "<xsql name='names' cache='names'>SELECT <if test='x == 1'>1</if><else>2</else>, #{x}</xsql>"
                 + "<xsql name='forever' cache='forever'>SELECT <if test='x == 1'>1</if><else>2</else>, #{x}</xsql>"
+                + "<xsql name='ignoring' ignores='y'>SELECT #{x}</xsql>"
                 + "</document>");
             foreach (var name in new[] { "none", "values", "names", "forever" })
                 Assert.Equal("SELECT 1 , @x", Text(doc.CreateCommand(name, P("x", 1))));
@@ -135,6 +136,12 @@ namespace XSql.Tests
             Assert.Equal("SELECT 1 , @x", Text(names));
             Assert.Equal(2, names.Parameters["@x"].Value);
             Assert.Equal("SELECT 1 , @x", Text(doc.CreateCommand("forever", P("y", 2))));
+
+            // A collection used for one command serves the next as it was given.
+            var reused = P("x", 2).Add("y", 3);
+            Assert.Null(doc.CreateCommand("ignoring", reused).Parameters["@y"]);
+            Assert.Equal(2, doc.CreateCommand("forever", reused).Parameters["@x"].Value);
+            Assert.Equal(3, reused["y"].Value);
         }
 
         [Fact]

@@ -143,22 +143,15 @@ namespace Garberex.Data.XSql
         private ExecuteParameterCollection CreateParameters(XSqlParameterCollection parameters)
         {
             ExecuteParameterCollection col = new ExecuteParameterCollection();
-            if (_ignoreArray != null)
-            {
-                foreach (var key in _ignoreArray)
-                {
-                    // Ignored names are removed from the caller's collection, not only from the
-                    // command.
-                    parameters.Remove(key);
-                }
-            }
             string prefix = Document.Engine.ParameterPrefixWithCollection;
             foreach (var item in parameters)
             {
-                // Renames the caller's items in place with the engine prefix, so the collection is
-                // altered after this call.
-                if (!item.Name.StartsWith(prefix)) item.Name = prefix + item.Name;
-                if (item.IsValid) col.Add(item);
+                // Ignored names are left out and the command gets prefixed copies, so the caller's
+                // collection stays as it was and can serve another query.
+                if (_ignoreArray != null && Array.Exists(_ignoreArray, key => StringComparer.CurrentCultureIgnoreCase.Equals(key, item.Name))) continue;
+                var copy = (ExecuteParameter)item.Clone();
+                if (!copy.Name.StartsWith(prefix)) copy.Name = prefix + copy.Name;
+                if (item.IsValid) col.Add(copy);
             }
             return col;
         }
