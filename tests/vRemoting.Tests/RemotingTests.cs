@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -112,6 +113,18 @@ namespace Garberex.DataComm.vRemoting.Tests
             Assert.StartsWith("127.0.0.1:", Assert.Single(server.Joined));
             Assert.Equal(server.Joined[0], server.Quitted[0]);
             Assert.Empty(server.Failed);
+        }
+
+        [Fact]
+        public void CallsFromSeveralThreadsOnOneProxyEachGetTheirOwnReply()
+        {
+            IService proxy = server.Create<IService>("HelloService");
+            int[][] sums = new int[8][];
+            Task[] threads = Enumerable.Range(0, sums.Length).Select(t => Task.Factory.StartNew(() =>
+                sums[t] = Enumerable.Range(0, 200).Select(i => proxy.Sum(t, i)).ToArray(), TaskCreationOptions.LongRunning)).ToArray();
+            Assert.True(Task.WaitAll(threads, 20000), "the calls hang");
+            for (int t = 0; t < sums.Length; t++) Assert.Equal(Enumerable.Range(t, 200), sums[t]);
+            ((IDisposable)proxy).Dispose();
         }
 
         /// <summary> A call that throws on the server.</summary>

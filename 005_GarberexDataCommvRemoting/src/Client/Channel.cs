@@ -19,6 +19,7 @@ namespace Garberex.DataComm.vRemoting.Client
         private readonly String _contractName;
         private readonly String _address;
         private readonly Object isConnectedSyncObject = new Object();
+        private readonly Object invokeSyncObject = new Object();
         private bool _IsConnected;
         private CommunicationState _State;
         private bool IsConnected
@@ -184,6 +185,9 @@ namespace Garberex.DataComm.vRemoting.Client
         /// </summary>
         private void SyncContract()
         {
+            // One exchange at a time owns the stream, so a request and its reply never interleave
+            // with another thread's; InvokeCount changes under the same lock.
+            Monitor.Enter(invokeSyncObject);
             InvokeCount++;
             try
             {
@@ -205,12 +209,14 @@ namespace Garberex.DataComm.vRemoting.Client
             finally
             {
                 InvokeCount--;
+                Monitor.Exit(invokeSyncObject);
             }
         }
 
 
         protected Object[] InvokeMethod(int methodIndex, params Object[] parameters)
         {
+            Monitor.Enter(invokeSyncObject);
             InvokeCount++;
             try
             {
@@ -248,6 +254,7 @@ namespace Garberex.DataComm.vRemoting.Client
             finally
             {
                 InvokeCount--;
+                Monitor.Exit(invokeSyncObject);
             }
         }
         #endregion
