@@ -127,6 +127,40 @@ namespace Garberex.DataComm.vRemoting.Tests
             ((IDisposable)proxy).Dispose();
         }
 
+        [Serializable]
+        public class Planted
+        {
+            public static bool Made;
+            [System.Runtime.Serialization.OnDeserialized] void OnMade(System.Runtime.Serialization.StreamingContext context) { Made = true; }
+        }
+
+        [Fact]
+        public void ASyncReplyOfAnotherTypeIsRefusedBeforeItsObjectsAreMade()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    var reader = new BinaryReader(peer.GetStream());
+                    reader.ReadString(); reader.ReadString(); reader.ReadInt32(); reader.ReadString(); reader.ReadString();
+                    var block = new MemoryStream();
+                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(block, new Planted());
+                    var writer = new BinaryWriter(peer.GetStream());
+                    writer.Write(1); writer.Write((int)block.Length); writer.Write(block.ToArray());
+                    reader.ReadByte();
+                }
+            });
+            try
+            {
+                Assert.IsType<System.Runtime.Serialization.SerializationException>(Record.Exception(() =>
+                    ProxyFactory.Create<IService>("tcp://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/One/HelloService.v")));
+                Assert.False(Planted.Made);
+            }
+            finally { listener.Stop(); }
+        }
+
         /// <summary> A call that throws on the server.</summary>
         [Fact]
         public void ServerExceptionComesBackToTheClientAndRaisesClientFailed()

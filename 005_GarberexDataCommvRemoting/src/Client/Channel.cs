@@ -199,7 +199,7 @@ namespace Garberex.DataComm.vRemoting.Client
                 if (Result == 1)
                 {
                     MemoryStream memstream = new MemoryStream(_binReader.ReadBytes(_binReader.ReadInt32()));
-                    _syncInfos = (List<MethodSyncInfo>)RemotingShare.Formatter.Deserialize(memstream);
+                    _syncInfos = (List<MethodSyncInfo>)RemotingShare.SyncFormatter.Deserialize(memstream);
                 }
                 else
                 {
