@@ -54,6 +54,8 @@ namespace Garberex.DataComm.Tests
             var client = AsyncSocketClient.CreateTcp("127.0.0.1", port);
             var atClient = new Inbox<Note>();
             client.AsyncReceive += (s, e) => atClient.Add(e.GetEntity<Note>());
+            var sent = new Inbox<int>();
+            client.AsyncSend += (s, e) => sent.Add(e.SendLength);
             server.Open();
             try
             {
@@ -68,6 +70,7 @@ namespace Garberex.DataComm.Tests
                 server.EnabledNoneMode = true; // headerless data is handed over as it comes
                 client.NoneSend(Encoding.UTF8.GetBytes("raw"));
                 Assert.Equal("None:raw", atServer.Wait(3)[2]);
+                Assert.Equal(new[] { 5, 4, 3 }, sent.Wait(3)); // the payload, with or without a header
             }
             finally { client.Close(); server.Close(); }
         }

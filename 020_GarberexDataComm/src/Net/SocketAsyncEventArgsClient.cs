@@ -21,6 +21,10 @@ namespace Garberex.DataComm.Net{
 			/// </summary>
 			internal readonly AsyncSocketSendEventArgs RaiseSendEventArgs;
 			/// <summary>
+			/// 正在发送的数据前所加的头部长度（None 模式为 0）
+			/// </summary>
+			internal int SendHeadLength;
+			/// <summary>
 			/// 传输数据事件对象
 			/// </summary>
 			private AutoResetEvent SendResetEvent;

@@ -354,9 +354,9 @@ namespace Garberex.DataComm.Net.Async
                 return;
             }
             //减去发送前添加的数据模式和大小
-            bytes -= DefaultMessageSize;
-            // The reported length excludes the 5-byte header. A 100-byte payload goes out as a
-            // 105-byte frame and is reported as 100.
+            bytes -= e2.SendHeadLength;
+            // The reported length excludes the 5-byte header, which None mode does not send. A
+            // 100-byte payload goes out as a 105-byte frame and is reported as 100.
             RaiseSend(e, bytes);
         }
 
@@ -467,6 +467,7 @@ namespace Garberex.DataComm.Net.Async
                     Buffer.BlockCopy(buffer, bufferOffset, buff2, offset, bufferCount); //将实际数据添加到实际
                 }
                 e.SetBuffer(buff2, 0, len2);
+                e2.SendHeadLength = len2 - bufferCount;
                 bool willRaiseEvent = false;
                 try
                 {
