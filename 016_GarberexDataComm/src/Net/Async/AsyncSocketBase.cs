@@ -463,9 +463,9 @@ namespace Garberex.DataComm.Net.Async
 
             #endregion
 
-            // This removes the 5-byte header added by SendTo, so handlers see the payload size.
-            // For example, a 100-byte payload sent as 105 bytes reports 100.
-            sendLength -= DefaultMessageSize;
+            // This removes the 5-byte header added by SendTo (none in None mode), so handlers see
+            // the payload size. For example, a 100-byte payload sent as 105 bytes reports 100.
+            sendLength -= arg.SendHeadLength;
             RaiseSend(e, sendLength);
         }
 
@@ -574,6 +574,7 @@ namespace Garberex.DataComm.Net.Async
                     System.Buffer.BlockCopy(buffer, bufferOffset, sendBuffer, offset, bufferCount);
                 }
                 e.SetBuffer(sendBuffer, 0, sendCount);
+                arg.SendHeadLength = sendCount - bufferCount;
 
                 // 开始异常处理
                 bool willRaiseEvent = false;

@@ -374,9 +374,9 @@ namespace Garberex.DataComm.Net.Async
                 }
                 else
                 {
-                    // Removes the 5-byte header from the reported length. For example, 105 bytes
-                    // transferred gives a SendLength of 100.
-                    bytesTransferred -= DefaultMessageSize;
+                    // Removes the 5-byte header, which Full mode does not send, from the reported
+                    // length. For example, 105 bytes transferred gives a SendLength of 100.
+                    bytesTransferred -= eClient.SendHeadLength;
                     RaiseSend(e, bytesTransferred);
                 }
             }
@@ -494,6 +494,7 @@ namespace Garberex.DataComm.Net.Async
                 System.Buffer.BlockCopy(buffer, bufferOffset, sendBytes, 5, bufferCount);
             }
             e.SetBuffer(sendBytes, 0, sendByteLength);
+            eClient.SendHeadLength = sendByteLength - bufferCount;
 
             bool willRaiseEvent = false;
             try

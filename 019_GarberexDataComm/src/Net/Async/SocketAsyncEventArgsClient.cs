@@ -17,6 +17,9 @@ namespace Garberex.DataComm.Net.Async
 		internal readonly AsyncSocketReceiveEventArgs RaiseReceiveEventArgs;
 		internal readonly AsyncSocketSendEventArgs RaiseSendEventArgs;
 
+		//正在发送的数据前所加的头部长度（Full 模式为 0）
+		internal int SendHeadLength;
+
 		//同步发送信号
 		private AutoResetEvent SendResetEvent;
 
