@@ -94,6 +94,17 @@ namespace Garberex.DataComm.Tests
                 Assert.Equal("pong", atClient.Wait(1)[0]);
             }
             finally { client.Close(); server.Close(); }
+
+            var udpServer = new SocketServer(ProtocolMode.Udp, "127.0.0.1", port);
+            udpServer.Received += (s, e) => atServer.Add(Encoding.UTF8.GetString(e.Data));
+            var udpClient = new System.Net.Sockets.UdpClient();
+            udpServer.Open();
+            try
+            {
+                udpClient.Send(Encoding.UTF8.GetBytes("datagram"), 8, "127.0.0.1", port);
+                Assert.Equal("datagram", atServer.Wait(2)[1]);
+            }
+            finally { udpClient.Close(); udpServer.Close(); }
         }
 
         [Fact]

@@ -88,6 +88,8 @@ namespace Garberex.DataComm.Net
 
             //为Socket连接指定本地地址并监听
             _Socket.Bind(_SocketInfo.EndPoint);
+            // A datagram socket accepts no connections: it receives on the bound socket itself.
+            if (_SocketInfo.ProtocolMode == ProtocolMode.Udp) { BeginReceive(_Socket); return; }
             _Socket.Listen(_ListenBacklog);
 
             //开始监听
