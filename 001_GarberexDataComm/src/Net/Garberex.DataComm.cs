@@ -100,6 +100,8 @@ namespace Garberex.DataComm.Net
 		{
 			_Socket = _SocketInfo.CreateSocket();
 			_Socket.Bind(_SocketInfo.EndPoint);
+			// A datagram socket accepts no connections: it receives on the bound socket itself.
+			if (_SocketInfo.ProtocolMode == ProtocolMode.Udp) { BeginReceive(_Socket); return; }
 			// ListenBacklog is read here, so a change only takes effect on the next Open.
 			_Socket.Listen(_ListenBacklog);
 			BeginAccept();
