@@ -416,13 +416,14 @@ namespace XSqlModelGenerator
             return Get(item.Properties, "DefaultNamespace");
         }
         /// <summary>
-        /// Any failure of the lookup, including an index out of range, returns null.
+        /// The index counts from 1, as ProjectItems does. Any failure of the lookup, including an
+        /// index out of range, returns null.
         /// </summary>
         public static ProjectItem GetItem(this ProjectItem item, int index)
         {
             try
             {
-                return item.ProjectItems.Item(index - 1);
+                return item.ProjectItems.Item(index);
             }
             catch (Exception)
             {
@@ -433,7 +434,7 @@ namespace XSqlModelGenerator
         {
             try
             {
-                return project.ProjectItems.Item(index - 1);
+                return project.ProjectItems.Item(index);
             }
             catch (Exception)
             {
