@@ -342,8 +342,8 @@ namespace Garberex.AOP
             {
                 if (!RegisteredHandlers.TryGetValue(typeName, out handlers))
                 {
-                    // False for an unregistered type. The sinks treat false exactly like a denied
-                    // call: the call is forwarded but LeaveInvoke is not raised.
+                    // False for an unregistered type: the sinks forward the call but do not raise
+                    // LeaveInvoke.
                     return false;
                 }
             }
@@ -361,8 +361,10 @@ namespace Garberex.AOP
             {
                 h.EnterInvoke(m);
             }
-            // The result is true unless some handler left CallDenied set.
-            return !m.CallDenied;
+            // A handler that left CallDenied set stops the call: it does not run, and its caller
+            // gets the exception.
+            if (m.CallDenied) throw new UnauthorizedAccessException("调用被拒绝：" + call.MethodName);
+            return true;
         }
 
         /// <summary>

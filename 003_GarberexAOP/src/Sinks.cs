@@ -181,8 +181,8 @@ namespace Garberex.AOP
                 return base.SyncProcessMessage(msg);
             }
             CallAction action = GetAction(call);
-            // If no handler is registered or the call was denied, the construction is forwarded
-            // without raising LeaveInvoke.
+            // If no handler is registered, the construction is forwarded without raising
+            // LeaveInvoke.
             if (!AOPSetting.EnterInvoke(null, action, call))
             {
                 return base.SyncProcessMessage(msg);

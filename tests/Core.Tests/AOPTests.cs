@@ -22,7 +22,8 @@ namespace Garberex.Tests
 
     public class DeniedAccount : AOPObject
     {
-        public int Deposit(int amount) { return amount; }
+        public static int Runs;
+        public int Deposit(int amount) { Runs++; return amount; }
     }
 
     [AOP(Enabled = BooleanValue.False)]
@@ -81,17 +82,21 @@ namespace Garberex.Tests
         }
 
         [Fact]
-        public void DeniedCallRunsWithoutLeaveInvoke()
+        public void DeniedCallDoesNotRun()
         {
-            RecordingHandler handler = new RecordingHandler { Deny = true };
+            RecordingHandler handler = new RecordingHandler();
             AOPSetting.RegisterHandler<DeniedAccount>(handler);
             try
             {
                 DeniedAccount account = new DeniedAccount();
-                Assert.Equal(3, account.Deposit(3));
+                handler.Deny = true;
+                Assert.Throws<UnauthorizedAccessException>(() => account.Deposit(3));
+                Assert.Equal(0, DeniedAccount.Runs);
+                Assert.Throws<UnauthorizedAccessException>(() => new DeniedAccount());
             }
             finally { AOPSetting.UnregisterHandler<DeniedAccount>(handler); }
-            Assert.Equal(new[] { "enter Constructor .ctor ", "enter InvokeMethod Deposit 3" }, handler.Calls);
+            Assert.Equal(new[] { "enter Constructor .ctor ", "leave Constructor .ctor = Garberex.Tests.DeniedAccount",
+                "enter InvokeMethod Deposit 3", "enter Constructor .ctor " }, handler.Calls);
         }
 
         [Fact]
