@@ -146,9 +146,10 @@ namespace Garberex.AOP
                 // to the ones after it and a later handler can clear it again.
                 handler.EnterInvoke(entryMessage);
             }
-            // The return value is true only when handlers exist and none left CallDenied set;
-            // the sinks then call LeaveInvoke as well.
-            exit = !entryMessage.CallDenied;
+            // A handler that left CallDenied set stops the call: it does not run, and its caller
+            // gets the exception. Otherwise the result is true and the sinks call LeaveInvoke too.
+            if (entryMessage.CallDenied) throw new UnauthorizedAccessException("调用被拒绝：" + call.MethodName);
+            exit = true;
             return exit;
         }
 

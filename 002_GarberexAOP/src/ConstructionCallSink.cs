@@ -26,8 +26,8 @@ namespace Garberex.AOP
             IConstructionCallMessage ctorCallMessage = msg as IConstructionCallMessage;
             if (ctorCallMessage == null) return base.SyncProcessMessage(msg);
             CallAction action = GetAction(ctorCallMessage);
-            // No instance exists yet, so null is passed; if handlers deny the call, the
-            // constructor still runs here but LeaveInvoke is skipped.
+            // No instance exists yet, so null is passed; with no handlers the constructor still
+            // runs here but LeaveInvoke is skipped.
             if (!AOPSetting.EnterInvoke(null, action, ctorCallMessage)) return base.SyncProcessMessage(msg);
             IMethodReturnMessage returnMessage = base.SyncProcessMessage(ctorCallMessage) as IMethodReturnMessage;
             // After construction the return value is the new object, so it becomes the instance

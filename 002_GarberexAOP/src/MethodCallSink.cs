@@ -31,8 +31,8 @@ namespace Garberex.AOP
             IMethodCallMessage call = msg as IMethodCallMessage;
             if (call == null) return base.SyncProcessMessage(msg);
             CallAction action = GetAction(call);
-            // A denied call, or one with no handlers, still goes through to the object; only
-            // LeaveInvoke is skipped.
+            // A call with no handlers still goes through to the object; only LeaveInvoke is
+            // skipped.
             if (!AOPSetting.EnterInvoke(_obj, action, call)) return base.SyncProcessMessage(msg);
             IMethodReturnMessage returnMessage = base.SyncProcessMessage(msg) as IMethodReturnMessage;
             // _obj is the instance this sink was built for, so every handler sees the same target
