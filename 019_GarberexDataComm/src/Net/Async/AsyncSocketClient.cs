@@ -267,8 +267,9 @@ namespace Garberex.DataComm.Net.Async
                 }
                 catch (Exception)
                 { }
-                _Server.Close();
             }
+            // Also closes a socket whose connect failed or timed out.
+            _Server.Close();
 
             if (ServerSendArgs != null)
             {
