@@ -146,12 +146,12 @@ namespace Garberex.Data.XSql
             string prefix = Document.Engine.ParameterPrefixWithCollection;
             foreach (var item in parameters)
             {
-                // Ignored names are left out and the command gets prefixed copies, so the caller's
-                // collection stays as it was and can serve another query.
-                if (_ignoreArray != null && Array.Exists(_ignoreArray, key => StringComparer.CurrentCultureIgnoreCase.Equals(key, item.Name))) continue;
+                // Invalid and ignored items are left out and the command gets prefixed copies, so
+                // the caller's collection stays as it was and can serve another query.
+                if (!item.IsValid || _ignoreArray != null && Array.Exists(_ignoreArray, key => StringComparer.CurrentCultureIgnoreCase.Equals(key, item.Name))) continue;
                 var copy = (ExecuteParameter)item.Clone();
                 if (!copy.Name.StartsWith(prefix)) copy.Name = prefix + copy.Name;
-                if (item.IsValid) col.Add(copy);
+                col.Add(copy);
             }
             return col;
         }
